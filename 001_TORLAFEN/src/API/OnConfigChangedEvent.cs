@@ -1,0 +1,7 @@
+namespace TORLAFEN.API
+{
+	/// <summary>
+	/// Raised when configuration changes.
+	/// </summary>
+	public delegate void OnConfigChangedEvent();
+}

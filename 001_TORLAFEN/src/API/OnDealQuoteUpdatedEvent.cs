@@ -1,0 +1,7 @@
+namespace TORLAFEN.API
+{
+	/// <summary>
+	/// Raised when a deal quote updates.
+	/// </summary>
+	public delegate void OnDealQuoteUpdatedEvent(DealQuote dealQuote);
+}

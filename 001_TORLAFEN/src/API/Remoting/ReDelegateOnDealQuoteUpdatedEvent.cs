@@ -1,0 +1,10 @@
+namespace TORLAFEN.API.Remoting
+{
+   internal class ReDelegateOnDealQuoteUpdatedEvent : ReDelegate
+	{
+      public void Slot(TORLAFEN.API.DealQuote dealQuote)
+      {
+         this.execute(new object[] { dealQuote });
+      }
+	}
+}

@@ -1,0 +1,15 @@
+using TORLAFEN.HashTools;
+
+namespace TORLAFEN.Data
+{
+	public class AuthRequest:UserRequest
+	{
+		public byte[] key;
+		public byte[] IV;
+
+
+		public AuthRequest()
+		{
+		}
+	}
+}

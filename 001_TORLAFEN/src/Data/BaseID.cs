@@ -1,0 +1,12 @@
+namespace TORLAFEN.Data
+{
+	public abstract class BaseID : ObjectBase, IIDKey
+	{
+		public int ID;
+
+		int IIDKey.Key
+		{
+			get { return ID; }
+		}
+	}
+}

@@ -1,0 +1,17 @@
+namespace TORLAFEN.Data
+{
+	public class Currency : BaseID, INameKey
+	{
+		public string Name;
+
+		public string Key
+		{
+			get { return Name; }
+		}
+
+		public override string ToString()
+		{
+			return Name;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+namespace TORLAFEN.Data 
+{
+using System.IO;
+
+	// Have to implement serialization explicitly for the member
+	// otherwise win9x doesn't get serialized
+	internal class OsmChildOrder : ExtendedData, IObjectSerializable
+	{
+		public int OsmRootID = 0;
+		
+		public OsmChildOrder( int osmRootID )
+		{
+			OsmRootID = osmRootID;
+		}
+		public OsmChildOrder()
+		{
+		}
+
+		/// <summary>
+		/// Must read exactly what Write writes: a single 32-bit int.
+		/// </summary>
+		void IObjectSerializable.Read(BinaryReader r)
+		{
+			OsmRootID = r.ReadInt32();
+		}
+
+		void IObjectSerializable.Write(BinaryWriter w)
+		{
+			w.Write(OsmRootID);
+		}
+	}
+}

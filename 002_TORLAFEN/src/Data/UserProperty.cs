@@ -1,0 +1,30 @@
+using System.ComponentModel;
+using ProtoSharp.Core;
+
+namespace TORLAFEN.Data
+{
+	/// <summary>
+	/// Запись настраиваемого дополнительного свойства пользователя.
+	/// </summary>
+	[EditorBrowsable(EditorBrowsableState.Never)]
+	public class UserProperty
+	{
+		/// <summary>
+		/// Идентификатор пользователя.
+		/// </summary>
+		[Tag(1)]
+		public int UserID;
+
+		/// <summary>
+		/// Название дополнительного свойства.
+		/// </summary>
+		[Tag(2)]
+		public string Name;
+
+		/// <summary>
+		/// Значение дополнительного свойства.
+		/// </summary>
+		[Tag(3)]
+		public string Value;
+	}
+}
