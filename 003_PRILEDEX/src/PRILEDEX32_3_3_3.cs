@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Collections;
 using TORLAFEN.API;
 using TORLAFEN.Data;
+using Contract = TORLAFEN.API.Contract;
 
 
 namespace PRILEDEX

@@ -226,6 +226,7 @@ namespace TORLAFEN.API
 		{
 			get { return _prev; }
 		}
+		private readonly LazyValue<VolPrice> _long, _short, _net, _prev;
 		public Double CurrencyNetGain
 		{
 			get { return _currencyNetGain; }

@@ -1,15 +1,5 @@
 namespace TORLAFEN.Data
 {
-	public enum AllocationRule
-	{
-		LowestLowest = 0,
-		LowestHighest = 1,
-		LowAcctLowPrice=2,
-		LowAcctHighPrice=3,
-		HighAcctLowPrice=4,
-		HighAcctHighPrice=5
-	}
-
 	/// <summary>
 	/// Creats order with allocation block.
 	/// </summary>

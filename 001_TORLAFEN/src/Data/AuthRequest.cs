@@ -1,4 +1,4 @@
-using TORLAFEN.HashTools;
+
 
 namespace TORLAFEN.Data
 {

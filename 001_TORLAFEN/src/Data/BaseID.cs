@@ -1,9 +1,7 @@
 namespace TORLAFEN.Data
 {
-	public abstract class BaseID : ObjectBase, IIDKey
+	public abstract class BaseID : IDEntity, IIDKey
 	{
-		public int ID;
-
 		int IIDKey.Key
 		{
 			get { return ID; }

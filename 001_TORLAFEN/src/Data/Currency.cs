@@ -1,9 +1,7 @@
 namespace TORLAFEN.Data
 {
-	public class Currency : BaseID, INameKey
+	public class Currency : NamedEntity, INameKey
 	{
-		public string Name;
-
 		public string Key
 		{
 			get { return Name; }

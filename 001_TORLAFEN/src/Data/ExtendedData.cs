@@ -1,34 +1,17 @@
-using System;
-using TORLAFEN.Transport;
 using System.IO;
+using ProtoSharp.Core;
 
 namespace TORLAFEN.Data
 {
-    #region ExtendedData
-    /// <summary>
-    /// Base for per-order extra parameters; Clone is shallow, so subclasses holding references must
-    /// override it.
-    /// </summary>
-    public abstract class ExtendedData : ObjectBase
-    {
-        #region ICloneable Members
-
-        public virtual ExtendedData Clone()
-        {
-            return (ExtendedData)this.MemberwiseClone();
-        }
-
-        #endregion
-    }
-    #endregion ExtendedData
-
     #region TrailingStopData
     /// <summary>
     /// Reference price and distance for a trailing stop.
     /// </summary>
     public class TrailingStopData : ExtendedData
     {
+        [Tag(1)]
         public double ReferencePrice = 0;
+        [Tag(2)]
         public double Delta = 0;
 
         public TrailingStopData(double reference, double delta)
@@ -45,8 +28,9 @@ namespace TORLAFEN.Data
     /// <summary>
     /// Stop data holding the volume that triggers it.
     /// </summary>
-    internal class VolumeBasedStopData : ExtendedData
+    public class VolumeBasedStopData : ExtendedData
     {
+        [Tag(1)]
         public int TriggerVolume = 0;
 
         public VolumeBasedStopData(int volume)
@@ -64,6 +48,7 @@ namespace TORLAFEN.Data
     /// </summary>
     public class IcebergData : ExtendedData
     {
+        [Tag(1)]
         public int DripQty = 0;
 
         public IcebergData(int volume)
@@ -86,13 +71,15 @@ namespace TORLAFEN.Data
     /// <summary>
     /// Links a fill (ID) to its order and to an OSM child; keyed by OrderID as parent.
     /// </summary>
-    internal class FillExtendedData : BaseID, IParentIDKey,IObjectSerializable
+    public class FillExtendedData : BaseID, IParentIDKey,IObjectSerializable
     {
         public int FillID
         { 
             get { return ID;}
         }
+        [Tag(2)]
         public int OrderID = 0;
+        [Tag(3)]
         public int OsmChildID = 0;
         
 
@@ -146,13 +133,15 @@ namespace TORLAFEN.Data
     #region OrderExtendedData
     /// <summary>
     /// Extra data attached to an order version; ID is the version id and OrderID the parent key.
+    /// On the wire the data travels in the field of its kind (TrailingStopData ... OsmChild).
     /// </summary>
-    internal class OrderExtendedData : BaseID, IParentIDKey
+    public class OrderExtendedData : BaseID, IParentIDKey
     {
         public int VersionID
         {
             get { return ID; }
         }
+        [Tag(2)]
         public int OrderID = 0;
         public ExtendedData Data = null;
 
@@ -180,7 +169,8 @@ namespace TORLAFEN.Data
         }
 
         /// <summary>
-        /// These checks and casts give false or null when Data is null or of another kind.
+        /// These checks and casts give false or null when Data is null or of another kind. Setting
+        /// one of the typed properties replaces Data.
         /// </summary>
         internal bool IsOsmRoot { get { return Data is OsmRootOrder; } }
         internal bool IsOsmChild { get { return Data is OsmChildOrder; } }
@@ -188,11 +178,16 @@ namespace TORLAFEN.Data
         internal bool IsVolumeBasedStopData { get { return Data is VolumeBasedStopData; } }
         internal bool IsIcebergData { get { return Data is IcebergData; } }
 
-        internal OsmRootOrder OsmRoot { get { return Data as OsmRootOrder; } }
-        internal OsmChildOrder OsmChild { get { return Data as OsmChildOrder; } }
-        internal TrailingStopData TrailingStopData { get { return Data as TrailingStopData; } }
-        internal VolumeBasedStopData VolumeBasedStopData { get { return Data as VolumeBasedStopData; } }
-        internal IcebergData IcebergData { get { return Data as IcebergData; } }
+        [Tag(6)]
+        public OsmRootOrder OsmRoot { get { return Data as OsmRootOrder; } set { Data = value; } }
+        [Tag(7)]
+        public OsmChildOrder OsmChild { get { return Data as OsmChildOrder; } set { Data = value; } }
+        [Tag(3)]
+        public TrailingStopData TrailingStopData { get { return Data as TrailingStopData; } set { Data = value; } }
+        [Tag(4)]
+        public VolumeBasedStopData VolumeBasedStopData { get { return Data as VolumeBasedStopData; } set { Data = value; } }
+        [Tag(5)]
+        public IcebergData IcebergData { get { return Data as IcebergData; } set { Data = value; } }
 
         #region IParentIDKey Members
 

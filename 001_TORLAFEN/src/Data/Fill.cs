@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ProtoSharp.Core;
 
 namespace TORLAFEN.Data
 {
@@ -11,13 +12,29 @@ namespace TORLAFEN.Data
 	{
 		#region Data Members
 
+		[Tag(3)]
 		public int Quantity;
+		[Tag(4)]
 		public double Price;
+        [Tag(5)]
         public bool Active;
+		[Tag(6)]
 		public DateTime Timestamp;
+		[Tag(7)]
 		public int ExternalID;
+		[Tag(8)]
 		public double Commission;
+		[Tag(9)]
 		public string Comments = "";
+		/// <summary>
+		/// Contract of the fill; for a compound order, the leg that filled.
+		/// </summary>
+		[Tag(10)]
+		public int ContractID;
+		[Tag(11)]
+		public int CommissionCurrencyID;
+		[Tag(12)]
+		public FillType FillType;
 
 		#endregion Data Members
 
@@ -108,8 +125,6 @@ namespace TORLAFEN.Data
     /// </summary>
     internal class SpreadFill : Fill
     {
-        public FillType FillType;
-        public int ContractID;
 
         public SpreadFill() { }
 

@@ -1,6 +1,7 @@
 using System;
-using System.Collections;
-using TORLAFEN.Transport;
+using System.Collections.Generic;
+using ProtoSharp.Core;
+
 
 namespace TORLAFEN.Data
 {
@@ -20,28 +21,28 @@ namespace TORLAFEN.Data
     #endregion Relation
 
     #region Trader
-    internal class Trader : BaseID
+    public class Trader : NamedEntity
     {
         #region Data Members
-        public string Name;
+        [Tag(3)]
         public int CategoryID;
         /// <summary>
-        /// Untyped list; what it holds is not fixed here.
+        /// The trader's accounts.
         /// </summary>
-        public ArrayList Accounts;
+        [Tag(4)]
+        public List<Account> Accounts;
+        /// <summary>
+        /// The trader's own settings (name/value pairs).
+        /// </summary>
+        [Tag(5)]
+        public List<UserProperty> Props;
         #endregion Data Members
     }
     #endregion Trader
 
     #region Channel
-    internal class Channel : BaseID
+    public class Channel : NamedEntity
     {
-        #region Data Members
-
-        public string Name;
-
-        #endregion Data Members
-
         #region ctr
         public Channel()
         {
@@ -57,14 +58,8 @@ namespace TORLAFEN.Data
     #endregion Channel
 
 	#region PitGroup
-	internal class PitGroup : BaseID
+	public class PitGroup : NamedEntity
 	{
-		#region Data Members
-
-		public string Name;
-
-		#endregion Data Members
-
 		#region Ctor
 		public PitGroup()
 		{
@@ -95,14 +90,8 @@ namespace TORLAFEN.Data
     /// <summary>
     /// A named group of contracts, keyed by its name.
     /// </summary>
-    public class ContractGroup : BaseID, INameKey
+    public class ContractGroup : NamedEntity, INameKey
     {
-        #region Data Members
-
-        public string Name;
-
-        #endregion Data Members
-
         #region INameKey
 
         public string Key

@@ -25,6 +25,7 @@ namespace TORLAFEN.Data
         /// </summary>
         [Obsolete]
             SpreadPair = 2,
+        FillPosition = 3,
         
     }
 

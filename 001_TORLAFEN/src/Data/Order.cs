@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ProtoSharp.Core;
 
 namespace TORLAFEN.Data
 {
@@ -11,20 +12,32 @@ namespace TORLAFEN.Data
     /// <summary>
     /// User ID in the server
     /// </summary>
+		[Tag(2)]
 		public int UserID;
     /// <summary>
     /// Account ID in the server
     /// </summary>
+		[Tag(3)]
 		public int AccountID;
     /// <summary>
     /// See <see cref="TORLAFEN.Data.OrderSide"/>
     /// </summary>
+    [Tag(4)]
     public OrderSide Side;
+		[Tag(5)]
 		public int ContractID;
+		[Tag(6)]
 		public DateTime Timestamp;
+		[Tag(7)]
 		public OrderState CurrentState;
     
+    [Tag(8)]
     public int PitGroupID;
+
+    /// <summary>
+    /// Longest comment the server keeps; longer comments are cut before sending.
+    /// </summary>
+    public const int COMMENTS_MAX_LENGTH = 64;
 
     public bool Match(Order other)
     {
@@ -64,12 +77,41 @@ namespace TORLAFEN.Data
       get { return AccountID; }
     }
 
+    [Tag(9)]
     public bool Pit = false;
 
     /// <summary>
     /// User Comment on the <see cref="Order"/>
     /// </summary>
+    [Tag(10)]
     public string Comments = "";
 
+    /// <summary>
+    /// ID of the order this one refers to (e.g. the parent of a leg), 0 for none.
+    /// </summary>
+    [Tag(11)]
+    public int RefOrderID;
+
+    /// <summary>
+    /// Set for the short sides: Side then holds the flipped side (SellShort travels as Buy with
+    /// Short, BuyToCover as Sell with Short).
+    /// </summary>
+    [Tag(12)]
+    public bool Short;
+
+    [Tag(13)]
+    public int RouteID;
+
+    /// <summary>
+    /// The dealer quote a forex deal order takes, or null.
+    /// </summary>
+    [Tag(14)]
+    public DealQuote DealQuote;
+
+    /// <summary>
+    /// The legs of a compound the client builds with the order, or null.
+    /// </summary>
+    [Tag(15)]
+    public Compound CustomCompound;
 	}
 }

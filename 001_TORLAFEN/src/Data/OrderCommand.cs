@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ProtoSharp.Core;
 
 namespace TORLAFEN.Data
 {
@@ -11,11 +12,33 @@ namespace TORLAFEN.Data
 	{
 		#region Data Members
 
+		[Tag(3)]
 		public DateTime Timestamp;
+		[Tag(4)]
 		public CommandType Type;
+		[Tag(5)]
 		public CommandState State;
+		[Tag(6)]
 		public string ResultComments;
+		[Tag(7)]
 		public DateTime ResultTimestamp;
+		[Tag(8)]
+		public string ExchangeOrderID;
+		/// <summary>
+		/// Name of the program that sent the command.
+		/// </summary>
+		[Tag(9)]
+		public string AppSoftware;
+		/// <summary>
+		/// Whether a person (true) or a program (false) gave the command; null when not told.
+		/// </summary>
+		[Tag(10)]
+		public bool? IsManual;
+		/// <summary>
+		/// Where the sender was, in its string form.
+		/// </summary>
+		[Tag(11)]
+		public string SenderLocation;
 		#endregion Data Members
 
 		#region Ctr

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ProtoSharp.Core;
 
 namespace TORLAFEN.Data
 {
@@ -11,13 +12,21 @@ namespace TORLAFEN.Data
 	{
 		#region Data Members
 
+		[Tag(3)]
 		public int Quantity;
+		[Tag(4)]
 		public OrderType Type;
+		[Tag(5)]
 		public double Price;
+		[Tag(6)]
 		public double Price2;
+		[Tag(7)]
 		public OrderFlags Flags;
+		[Tag(8)]
 		public DateTime Start;
+		[Tag(9)]
 		public DateTime End;
+		[Tag(10)]
 		public string Comments = "";
 
 		#endregion Data Members
@@ -29,6 +38,29 @@ namespace TORLAFEN.Data
 		#endregion Ctr
 
 		#region Methods
+
+		/// <summary>
+		/// How many prices an order type takes: 0 for market types, 1 for limit, stop, MIT,
+		/// trailing stop, iceberg and volume based stop, 2 for stop limit and trailing stop limit.
+		/// </summary>
+		public static int GetPriceCount(OrderType type)
+		{
+			switch (type)
+			{
+				case OrderType.Limit:
+				case OrderType.Stop:
+				case OrderType.MarketIfTouched:
+				case OrderType.TrailingStopLoss:
+				case OrderType.Iceberg:
+				case OrderType.VolumeBasedStop:
+					return 1;
+				case OrderType.StopLimit:
+				case OrderType.TrailingStopLimit:
+					return 2;
+				default:
+					return 0;
+			}
+		}
 
 		public bool Match(OrderVersion other)
 		{

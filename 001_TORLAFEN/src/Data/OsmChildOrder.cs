@@ -1,11 +1,13 @@
 namespace TORLAFEN.Data 
 {
 using System.IO;
+using ProtoSharp.Core;
 
 	// Have to implement serialization explicitly for the member
 	// otherwise win9x doesn't get serialized
-	internal class OsmChildOrder : ExtendedData, IObjectSerializable
+	public class OsmChildOrder : ExtendedData, IObjectSerializable
 	{
+		[Tag(1)]
 		public int OsmRootID = 0;
 		
 		public OsmChildOrder( int osmRootID )

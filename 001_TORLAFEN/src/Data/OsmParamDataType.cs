@@ -23,5 +23,7 @@ namespace TORLAFEN.Data
 		DateTime,
 
 		Enum,
+
+		Int = Integer,
 	}
 }

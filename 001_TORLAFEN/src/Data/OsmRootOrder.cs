@@ -1,11 +1,14 @@
 namespace TORLAFEN.Data {
-using System.Collections;
+using System.Collections.Generic;
+using ProtoSharp.Core;
 
-	internal class OsmRootOrder : ExtendedData
+	public class OsmRootOrder : ExtendedData
 	{
 		public class AlgoParam
 		{
+			[Tag(1)]
 			public string Name = string.Empty;
+			[Tag(2)]
 			public string Value = string.Empty;
 
 			public AlgoParam( string name, string value )
@@ -19,8 +22,10 @@ using System.Collections;
 			}
 		};
 
+		[Tag(1)]
 		public string AlgoName = string.Empty;
-		public ArrayList AlgoParams = new ArrayList();
+		[Tag(2)]
+		public List<AlgoParam> AlgoParams = new List<AlgoParam>();
 		
 		public OsmRootOrder( string algoName )
 		{
@@ -38,7 +43,7 @@ using System.Collections;
 		
 		 /// <summary>
 		 /// Each parameter is copied into a new AlgoParam, so the clone shares none with the
-		 /// original. The foreach cast throws if AlgoParams holds any other type.
+		 /// original.
 		 /// </summary>
 		 public override ExtendedData Clone()
 		{

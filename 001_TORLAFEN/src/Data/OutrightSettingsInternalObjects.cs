@@ -4,10 +4,8 @@ namespace TORLAFEN.Data
     /// <summary>
     /// A clearing house, keyed and displayed by its name.
     /// </summary>
-    public class ClearingHouse : BaseID, INameKey
+    public class ClearingHouse : NamedEntity, INameKey
     {
-        public string Name;
-
         public string Key
         {
             get { return Name; }
@@ -42,38 +40,18 @@ namespace TORLAFEN.Data
     }
     #endregion UserCategory
 
-    #region UserProperty
-    /// <summary>
-    /// A name/value setting of a user, keyed by name.
-    /// </summary>
-    internal class UserProperty : ObjectBase, INameKey
-    {
-        public string Name;
-        public string Value;
-
-        public string Key
-        {
-            get { return Name; }
-        }
-
-        public UserProperty(string name, string value)
-        {
-            Name = name;
-            Value = value;
-        }
-
-    }
-    #endregion UserProperty
-
     #region Margin
     /// <summary>
     /// Initial and maintenance margin for one base contract.
     /// </summary>
-    internal class Margin
+    public class Margin
     {
         #region Data Members
+        [ProtoSharp.Core.Tag(1)]
         public int BaseContractID;
+        [ProtoSharp.Core.Tag(2)]
         public double Initial;
+        [ProtoSharp.Core.Tag(3)]
         public double Maintenance;
         #endregion Data Members
     }

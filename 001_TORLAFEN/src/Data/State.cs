@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ProtoSharp.Core;
 
 namespace TORLAFEN.Data
 {
@@ -10,8 +11,11 @@ namespace TORLAFEN.Data
 	{
 		#region Data Members
 
+		[Tag(3)]
 		public OrderState NewState;
+		[Tag(4)]
 		public DateTime Timestamp;
+		[Tag(5)]
 		public string Comments = "";
 
 		#endregion Data Members

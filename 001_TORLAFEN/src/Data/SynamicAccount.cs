@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using ProtoSharp.Core;
+
 namespace TORLAFEN.Data
 {
 	public class TraderAccount : ObjectBase
@@ -13,11 +16,15 @@ namespace TORLAFEN.Data
 		}
 	}
 
-	class AllocationPair
+	public class AllocationPair
 	{
+		[Tag(1)]
 		public int AccountID;
+		[Tag(2)]
 		public int Weight;
+		[Tag(3)]
 		public int ChildOrderID;
+		public AllocationPair() {}
 		public AllocationPair(int AccountID, int Weight) : this( AccountID, Weight, 0 ) {}
 		public AllocationPair(int AccountID, int Weight, int ChildOrderID)
 		{
@@ -27,14 +34,20 @@ namespace TORLAFEN.Data
 		}
 	}
 
-	class AllocationBlock
+	public class AllocationBlock
 	{
+		[Tag(1)]
 		public AllocationRule AllocationRule;
-		public System.Collections.ArrayList AllocationMap;
+		[Tag(2)]
+		public List<AllocationPair> AllocationMap;
+		[Tag(3)]
 		public string Name;
+		[Tag(4)]
 		public int OrderID;
 
-		public AllocationBlock(string Name, AllocationRule AllocationRule, System.Collections.ArrayList AllocationMap)
+		public AllocationBlock() {}
+
+		public AllocationBlock(string Name, AllocationRule AllocationRule, List<AllocationPair> AllocationMap)
 		{
 			this.Name = Name;
 			this.AllocationMap = AllocationMap;

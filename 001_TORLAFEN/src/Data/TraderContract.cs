@@ -375,9 +375,13 @@ namespace TORLAFEN.Data
     }
   }
 
-  public class Exchange : BaseID, INameKey
+  public class Exchange : NamedEntity, INameKey
     {
-		public string Name;
+		/// <summary>
+		/// Whether the exchange charges for its prices.
+		/// </summary>
+		[ProtoSharp.Core.Tag(3)]
+		public bool PaidData;
 
 		public string Key
 		{

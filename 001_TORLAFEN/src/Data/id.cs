@@ -67,8 +67,9 @@ namespace TORLAFEN.Data {
         UDPPing = 0x00004000,
     }
 	/// <summary>
-	/// Each field owns one bit so a single value marks every changed quote field; sixteen bits are
-	/// in use.
+	/// Each field owns one bit so a single value marks every changed quote field; twenty-five bits
+	/// are in use. The short names (Last, Ask, Time, ...) and the option names (TheoAsk,
+	/// VolatilityMid, OptionAsk, OptionBid) name the same bits as the fields they stand for.
 	/// </summary>
 	[Flags]
 		public enum PriceFields {
@@ -92,9 +93,30 @@ namespace TORLAFEN.Data {
 			OpenInterest = 0x00008000,
 
 			/// <summary>
-			/// Equals the OR of all sixteen field bits; a new field needs this mask widened.
+			/// Equals the OR of all twenty-five field bits; a new field needs this mask widened.
 			/// </summary>
-			All = 0x0000ffff
+			All = 0x01ffffff,
+
+			Last = LastPrice,
+			Time = LastDateTime,
+			Ask = AskPrice,
+			Bid = BidPrice,
+			Open = OpenPrice,
+			High = HighPrice,
+			Low = LowPrice,
+			CumLastTradeVolume = 0x00010000,
+			PendingSettlement = 0x00020000,
+			TheoreticalPrice = 0x00040000,
+			ImpliedVolatility = 0x00080000,
+			Delta = 0x00100000,
+			Gamma = 0x00200000,
+			Theta = 0x00400000,
+			Vega = 0x00800000,
+			Rho = 0x01000000,
+			TheoAsk = TheoreticalPrice,
+			VolatilityMid = ImpliedVolatility,
+			OptionAsk = AskPrice,
+			OptionBid = BidPrice
 		}
 
     public enum SubscriptionType:int {
@@ -106,6 +128,19 @@ namespace TORLAFEN.Data {
 		Tick,
 		Bar,
 		Histogram,
-		TickBar, VolumeBar, RangeBar
+		TickBar, VolumeBar, RangeBar,
+		SecondBar = 8,
+		MomentumBar = 9,
+		DayBar = 10,
+		WeeklyBar = 11,
+		MonthlyBar = 12,
+		NLineBreakBar = 13,
+		DEAL_QUOTE = 14,
+		History = 15,
+		// Short names of the bar kinds (BarDescription); bar, tick and value are the names the
+		// obsolete Subscription.Interval reads.
+		Vol1 = VolumeBar, Min = Bar, Sec = SecondBar, EOD = DayBar, Wly = WeeklyBar, Mly = MonthlyBar,
+		Momentum = MomentumBar, Range = RangeBar, NLineBreak = NLineBreakBar,
+		bar = Bar, tick = Tick, value = Price
 	};
 }

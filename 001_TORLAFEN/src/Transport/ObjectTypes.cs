@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using TORLAFEN.Data;
 
@@ -28,7 +29,8 @@ namespace TORLAFEN.Transport
         {
             Assembly a = Assembly.GetAssembly(typeof(Order));
             Add(SerialType.ArrayList,typeof(System.Collections.ArrayList));
-            foreach (Type t in a.GetTypes())
+            // The model classes (Order, ...) live in TORLAFEN.Data, the requests and responses here.
+            foreach (Type t in a.GetTypes().Concat(typeof(ObjectTypes).Assembly.GetTypes()))
             {
                 // Only concrete, non-generic classes of the TORLAFEN.Data namespace are registered.
                 if (!t.IsClass || t.IsAbstract || t.IsGenericTypeDefinition || t.Namespace != "TORLAFEN.Data" || t.IsNestedPrivate)

@@ -21,6 +21,11 @@ namespace TORLAFEN.Data
 		public string Name;
 		[Tag(4)]
 		public string Value;
+		/// <summary>
+		/// Order in which the parameters of a base contract are applied.
+		/// </summary>
+		[Tag(5)]
+		public int Seqnum;
 
 		/// <summary>
 		/// A parameter belongs to its base contract through BaseContractID.

@@ -84,6 +84,19 @@ namespace TORLAFEN.Data
 		}
 
 		/// <summary>
+		/// Enum values stay as their name string, since no enum type is given.
+		/// </summary>
+		public object UnformatValue()
+		{
+			return UnformatValue(Type, Value, null);
+		}
+
+		public static object UnformatValue(ServerStrategyParamType type, string value)
+		{
+			return UnformatValue(type, value, null);
+		}
+
+		/// <summary>
 		/// Containers and null values store null. DateTime is stored as a tick count, so Kind is
 		/// lost and comes back Unspecified.
 		/// </summary>

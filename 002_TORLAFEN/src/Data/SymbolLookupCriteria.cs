@@ -41,6 +41,11 @@ namespace TORLAFEN.Data
 		[Tag(25)]
 		public StrikeRange				StrikeRange;
 		/// <summary>
+		/// Month-year codes in the search text use two-digit years.
+		/// </summary>
+		[Tag(26)]
+		public bool						Is2dYear;
+		/// <summary>
 		/// Tag 1000 sits apart from the 10-25 block of search fields.
 		/// </summary>
 		[Tag(1000)]

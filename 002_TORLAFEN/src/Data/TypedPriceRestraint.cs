@@ -1,5 +1,6 @@
 using System;
 using TORLAFEN.Protocol;
+using TORLAFEN.ContinuousContracts;
 
 namespace TORLAFEN.Data
 {

@@ -7,8 +7,18 @@ namespace TORLAFEN.Data
 	/// Запись настраиваемого дополнительного свойства пользователя.
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public class UserProperty
+	public class UserProperty : ObjectBase, INameKey
 	{
+		public UserProperty()
+		{
+		}
+
+		public UserProperty(string name, string value)
+		{
+			Name = name;
+			Value = value;
+		}
+
 		/// <summary>
 		/// Идентификатор пользователя.
 		/// </summary>
@@ -26,5 +36,13 @@ namespace TORLAFEN.Data
 		/// </summary>
 		[Tag(3)]
 		public string Value;
+
+		/// <summary>
+		/// Properties are keyed by name.
+		/// </summary>
+		public string Key
+		{
+			get { return Name; }
+		}
 	}
 }

@@ -44,6 +44,8 @@ namespace TORLAFEN.Protocol
 		/// </summary>
 		[Tag(110)]
 		public DateTime?		CashAdjustmentRevertTime;
+		[Tag(111)]
+		public List<InterestRate>	InterestRates;
 		/// <summary>
 		/// Tags from 1000 up form a separate block from the per-item fields.
 		/// </summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using ProtoSharp.Core;
 using TORLAFEN.Data;
+using Continuous = TORLAFEN.Data.Continuous;
 
 namespace TORLAFEN.Protocol {
 	/// <summary>
@@ -104,9 +105,32 @@ namespace TORLAFEN.Protocol {
 		public int ProviderID;
 
 		/// <summary>
+		/// Cancels every subscription of the connection; the other fields are not used.
+		/// </summary>
+		[Tag(301)]
+		public bool UnsubscribeAll;
+
+		/// <summary>
 		/// Untagged local flag that is never serialized.
 		/// </summary>
 		public bool Resubscribing = false;
+
+		/// <summary>
+		/// The reply that ends this request without data (empty Ticks or Bars for history
+		/// requests), for answering a request locally that is not sent to the server.
+		/// </summary>
+		public PriceResponse GetFinalPacket() {
+			var resp = new PriceResponse {
+				Subscribe = Subscribe, Type = Type, StartDate = StartDate, EndDate = EndDate, Interval = Interval,
+				SubscriptionID = SubscriptionID, ContractID = ContractID, CurrencyID = CurrencyID, Delayed = Delayed,
+				IgnoreSessionBoundaries = IgnoreSessionBoundaries, Amount = Amount, Pit = Pit, ProviderID = ProviderID
+			};
+			if (string.Equals(Type.ToString(), "tick", StringComparison.OrdinalIgnoreCase))
+				resp.Ticks = new Ticks { Items = new List<Tick>() };
+			else if (Type != SubscriptionType.Price && Type != SubscriptionType.DOM && Type != SubscriptionType.Histogram)
+				resp.Bars = new Bars { Items = new List<Bar>() };
+			return resp;
+		}
 
 		public override string ToString() {
 			// The format lists ContractID first through index 6, ahead of the {0}-{5} arguments.

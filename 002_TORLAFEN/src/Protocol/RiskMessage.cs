@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using TORLAFEN.Data;
 using ProtoSharp.Core;
+using Monitoring = TORLAFEN.Data.Monitoring;
 
 namespace TORLAFEN.Protocol {
 	[EditorBrowsable( EditorBrowsableState.Never )]
@@ -34,6 +35,12 @@ namespace TORLAFEN.Protocol {
 			public List<RiskLimitDetail> Data;
 			[Tag(4)]
 			public string Comment;
+			[Tag(5)]
+			public bool IsFinal;
+			[Tag(6)]
+			public List<RiskLimitOwner> RiskOwners;
+			[Tag(7)]
+			public bool Compliance;
 		}
 
 		[EditorBrowsable( EditorBrowsableState.Never )]
@@ -43,6 +50,12 @@ namespace TORLAFEN.Protocol {
 			public RiskDetailRequestType Type;
 			[Tag(2)]
 			public List<RiskLimitDetail> Data;
+			[Tag(3)]
+			public List<RiskLimitValue> Values;
+			[Tag(4)]
+			public List<RiskLimitMarginLevel> MarginLevels;
+			[Tag(5)]
+			public string Comment;
 		}
 
 		[EditorBrowsable( EditorBrowsableState.Never )]
@@ -102,6 +115,9 @@ namespace TORLAFEN.Protocol {
 
 		[Tag(4)]
 		public RiskMessage.FrozenRiskAccountList FrozenRiskAccounts;
+
+		[Tag(5)]
+		public List<RiskLimit> Limits;
 	}
 
 	[EditorBrowsable( EditorBrowsableState.Never )]

@@ -218,7 +218,7 @@ namespace TORLAFEN.API.FuturesPairer
         /// Walks backward so RemoveAt does not shift pairs still to be visited; returns the live
         /// list, not a copy.
         /// </summary>
-        internal IEnumerable<Transaction> Archive(DateTime tradeDate)
+        public IEnumerable<Transaction> Archive(DateTime tradeDate)
         {
             for (int i = Pairs.Count - 1; i >= 0; i--)
             {

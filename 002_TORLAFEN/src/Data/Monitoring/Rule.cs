@@ -101,5 +101,11 @@ namespace TORLAFEN.Data.Monitoring
 
 		[Tag( 62 )]
 		public bool Automatic;
+
+		/// <summary>
+		/// Signals of the rule are cleared automatically once its conditions no longer hold.
+		/// </summary>
+		[Tag( 63 )]
+		public bool AutomaticClear;
 	}
 }
