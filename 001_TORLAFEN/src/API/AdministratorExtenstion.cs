@@ -2,11 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using TORLAFEN.API.Monitoring;
-using TORLAFEN.Core;
 using TORLAFEN.Data;
-using TORLAFEN.Utilities.Message;
-using TORLAFEN.Message;
-using TORLAFEN.Comm;
 
 namespace TORLAFEN.API {
     /// <summary>
@@ -16,9 +12,9 @@ namespace TORLAFEN.API {
     [EditorBrowsable(EditorBrowsableState.Never)]
     public class AdministratorExtenstion {
         private readonly TORLAFENClient _client;
-        private readonly TORLAFEN.Core.Core _core;
+        private readonly Core _core;
 
-        internal AdministratorExtenstion(TORLAFENClient client, TORLAFEN.Core.Core core) {
+        internal AdministratorExtenstion(TORLAFENClient client, Core core) {
             _client = client;
             _core = core;
             Monitor = new Monitor(client, core);

@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Linq;
 using TORLAFEN.API.Bases;
 using TORLAFEN.Data;
 

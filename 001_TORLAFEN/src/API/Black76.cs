@@ -1,5 +1,4 @@
 using TORLAFEN.Data;
-using TORLAFEN.Data.Proto;
 
 namespace TORLAFEN.API
 {

@@ -55,6 +55,10 @@ namespace TORLAFEN.API
     private ConnectionFeatures _features;
     private Certificate _certificate;
     internal string UUID;
+    /// <summary>
+    /// Session identifier reserved for the vendor's own signed application (Core.DoConnect).
+    /// </summary>
+    internal const string UUIDTorlafen = "551231C8-57A7-4131-B322-D0DDE4F4541F";
     private int _sessionID;
     private int _priceSessionID;
     private LoggingConfiguration _logConfig;

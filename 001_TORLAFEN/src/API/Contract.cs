@@ -387,6 +387,10 @@ namespace TORLAFEN.API
 
 		public string MonthYear { get; }
 
+		internal static string GetMonthYear(int expirationMonth) => TORLAFEN.Data.Contract.GetMonthYear(expirationMonth);
+
+		internal int ConId => ID;
+
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public TORLAFEN.Data.Tenor Tenor => TORLAFEN.Data.Contract.GetTenorFromDate(ExpirationDate);
 

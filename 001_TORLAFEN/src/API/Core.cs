@@ -10,7 +10,6 @@ using System.Security.Permissions;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
-using TORLAFEN.API.Arbitrage;
 using TORLAFEN.API.Bases;
 using TORLAFEN.API.MarginCalculator;
 using TORLAFEN.API.Objects;
@@ -22,10 +21,7 @@ using TORLAFEN.Data;
 using TORLAFEN.HashTools;
 using TORLAFEN.Protocol;
 using TORLAFEN.Protocol.ContractMessage;
-using TORLAFEN.Protocol.OrderRequests;
-using TORLAFEN.Protocol.RiskMessage;
-using TORLAFEN.Protocol.RiskMessage.DetailRequests;
-using TORLAFEN.Protocol.RiskMessage.ModificationRequests;
+using static TORLAFEN.Protocol.RiskMessage;
 using IntervalAlignCase = TORLAFEN.API.Objects.ContractConstants.IntervalAlignCase;
 using Log = TORLAFEN.Data.Log;
 
@@ -1384,7 +1380,7 @@ namespace TORLAFEN.API
                             o => UpdateParentOrder(Orders[((IDEntity)o).ID], o.RefOrderID));
                     Tools.ForEachOrNull(initdata.Commands, command =>
                     {
-                        var commandOrder = Orders[((OrderChild)command).OrderID];
+                        var commandOrder = Orders[((Data.OrderChild)command).OrderID];
                         if (commandOrder != null)
                             commandOrder.Commands.Update(new Command(command, commandOrder));
                     });
@@ -1641,7 +1637,7 @@ namespace TORLAFEN.API
                 apiGroup = account.CompoundPositionGroups[dataGroup.ID];
                 if (apiGroup != null)
                 {
-                    using (Log.ThreadContext.Stacks[LoggingProperties.LogSourceClientPropertyName].Push(_client))
+                    using (Data.Log.ThreadContext.Stacks[LoggingProperties.LogSourceClientPropertyName].Push(_client))
                         apiGroup.Update(dataGroup);
                     if (apiGroup.Broken)
                         account.CompoundPositionGroups.Remove(dataGroup.ID);
@@ -1943,7 +1939,7 @@ namespace TORLAFEN.API
             foreach (var dataPitGroup in pitGroups.NotNull())
             {
                 if (((NamedEntity)dataPitGroup).Name == null)
-                    Log.WriteLine(Severity.Warning, $"PitGroup with null Name: {dataPitGroup}");
+                    Data.Log.WriteLine(Data.Severity.Warning, $"PitGroup with null Name: {dataPitGroup}");
                 else
                     PitGroups.Add(new PitGroup(dataPitGroup));
             }
@@ -2018,10 +2014,10 @@ namespace TORLAFEN.API
 
         private void AddOrderState(TORLAFEN.Data.State datastate, bool callevent)
         {
-            var order = Orders[((OrderChild)datastate).OrderID];
+            var order = Orders[((Data.OrderChild)datastate).OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for state {1} not found", ((OrderChild)datastate).OrderID, ((IDEntity)datastate).ID);
+                WriteLog("Order {0} for state {1} not found", ((Data.OrderChild)datastate).OrderID, ((IDEntity)datastate).ID);
                 return;
             }
             if (order.States[((IDEntity)datastate).ID] != null) return;
@@ -2044,10 +2040,10 @@ namespace TORLAFEN.API
         /// </summary>
         private Fill CreateOrderFill(TORLAFEN.Data.Fill datafill)
         {
-            var order = Orders[((OrderChild)datafill).OrderID];
+            var order = Orders[((Data.OrderChild)datafill).OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for fill {1} not found", ((OrderChild)datafill).OrderID, ((IDEntity)datafill).ID);
+                WriteLog("Order {0} for fill {1} not found", ((Data.OrderChild)datafill).OrderID, ((IDEntity)datafill).ID);
                 return null;
             }
 
@@ -2590,7 +2586,7 @@ namespace TORLAFEN.API
             UpdatePriceLevelExchange(response.Asks);
             UpdatePriceLevelExchange(response.Bids);
             Contract parentDomContinuous = contract.ParentDOMContinuousContract;
-            using (Log.ThreadContext.Stacks[LoggingProperties.LogSourceClientPropertyName].Push(_client))
+            using (Data.Log.ThreadContext.Stacks[LoggingProperties.LogSourceClientPropertyName].Push(_client))
             {
                 // A quarter of the tick size is passed, which appears to serve as the
                 // price-matching tolerance in the DOM update.
@@ -2822,10 +2818,10 @@ namespace TORLAFEN.API
 
         private void ProcessOrderVersion(OrderRequest response)
         {
-            var order = Orders[((OrderChild)response.Version).OrderID];
+            var order = Orders[((Data.OrderChild)response.Version).OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for version {1} not found", ((OrderChild)response.Version).OrderID, ((IDEntity)response.Version).ID);
+                WriteLog("Order {0} for version {1} not found", ((Data.OrderChild)response.Version).OrderID, ((IDEntity)response.Version).ID);
                 return;
             }
 
@@ -2977,16 +2973,16 @@ namespace TORLAFEN.API
 
         private void ConfirmCommand(OrderRequest response)
         {
-            var order = Orders[((OrderChild)response.Command).OrderID];
+            var order = Orders[((Data.OrderChild)response.Command).OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for Command {1} not found", ((OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
+                WriteLog("Order {0} for Command {1} not found", ((Data.OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
                 return;
             }
             var command = order.Commands.UpdateID(response.ReplaceLocalID, ((IDEntity)response.Command).ID);
             if (command == null)
             {
-                WriteLog("Order {0} Command {1} not found", ((OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
+                WriteLog("Order {0} Command {1} not found", ((Data.OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
                 return;
             }
             command.Timestamp = response.Command.Timestamp;
@@ -3002,10 +2998,10 @@ namespace TORLAFEN.API
         /// </summary>
         private void UpdateCommand(OrderRequest response)
         {
-            var order = Orders[((OrderChild)response.Command).OrderID];
+            var order = Orders[((Data.OrderChild)response.Command).OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for Command {1} not found", ((OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
+                WriteLog("Order {0} for Command {1} not found", ((Data.OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
                 return;
             }
             var command = order.Commands[((IDEntity)response.Command).ID];
@@ -3331,7 +3327,7 @@ namespace TORLAFEN.API
                         _client.FireOnProductCalendarUpdated(apiBaseContract);
                     }
                     else
-                        Log.WriteLine(Severity.Warning, "Can not find base contract. ID: {0}", productCalendarInfo.BaseContractID);
+                        Data.Log.WriteLine(Data.Severity.Warning, "Can not find base contract. ID: {0}", productCalendarInfo.BaseContractID);
                     break;
             }
         }
@@ -3586,8 +3582,8 @@ namespace TORLAFEN.API
                                        DetailsRequest = new DetailRequest
                                                             {
                                                                 Type = type,
-                                                                Values = riskLimits.OfType<RiskLimitValue>().ToList(),
-                                                                MarginLevels = riskLimits.OfType<RiskLimitMarginLevel>().ToList(),
+                                                                Values = riskLimits.OfType<Protocol.RiskLimitValue>().ToList(),
+                                                                MarginLevels = riskLimits.OfType<Protocol.RiskLimitMarginLevel>().ToList(),
                                                                 Comment = comment,
                                                             }
                                    }

@@ -56,7 +56,7 @@ namespace TORLAFEN.API
 					_last.Update(response, true, tickPrecision);
 				else
 				{
-					Log.WriteLine(Severity.Info, "Unexpected DOM delta for {0}", response.ContractID);
+					Data.Log.WriteLine(Data.Severity.Info, "Unexpected DOM delta for {0}", response.ContractID);
 					return;
 				}
 			}

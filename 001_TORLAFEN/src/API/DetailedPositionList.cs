@@ -75,7 +75,7 @@ namespace TORLAFEN.API
 					return pairing.AddFills(Tools.Convert(openTrades, openTrade => new PositionFill(openTrade)));
 				}
 				else
-					Log.WriteLine(Severity.Warning, "Sum of open trades does not match to prev pos: {0} {1} {2}@{3} vs {4}", Account, contract, prev.Volume, prev.Price, opentradesum);
+					Data.Log.WriteLine(Data.Severity.Warning, "Sum of open trades does not match to prev pos: {0} {1} {2}@{3} vs {4}", Account, contract, prev.Volume, prev.Price, opentradesum);
 			}
 			
 			return GetPairing(contract, PairingPreference.Basic).AddFills(Tools.Single(new PositionFill(prev)));

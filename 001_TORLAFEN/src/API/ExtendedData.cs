@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using TORLAFEN.API.OSM;
 using TORLAFEN.Data;
-using TORLAFEN.Strings;
+using static TORLAFEN.API.Strings;
 using OrderExtendedData = TORLAFEN.Data.OrderExtendedData;
 using ChildOrder = TORLAFEN.API.OSM.ChildOrder;
 using RootOrder = TORLAFEN.API.OSM.RootOrder;

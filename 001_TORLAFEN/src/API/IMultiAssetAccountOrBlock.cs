@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using TORLAFEN.API.UI;
 
 namespace TORLAFEN.API
 {

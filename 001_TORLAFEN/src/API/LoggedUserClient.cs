@@ -15,8 +15,11 @@ namespace TORLAFEN.API
 		/// <summary>
 		/// The session code is exposed as UUID.
 		/// </summary>
+		internal readonly LoggedUserSession Session;
+
 		internal LoggedUserClient( LoggedUserSession luc )
 		{
+			Session = luc;
 			ApplicationName = luc.ApplicationName;
 			LoginTime = luc.LoginTime;
 			Host = luc.Host;

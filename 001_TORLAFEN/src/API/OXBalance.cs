@@ -23,11 +23,11 @@ namespace TORLAFEN.API {
 		/// Update the balance locally based on a bal type.
 		/// </summary>
 		/// <param name="balance"></param>
-		internal override void Update(TORLAFEN.Data.Balance balance) {
+		internal override bool Update(TORLAFEN.Data.Balance balance) {
 			// Flag the account's profit and loss as stale before the base update runs, so any
 			// later profit and loss read recalculates against the new balance.
-			Account.m_NeedToRecalcPL = true;
-			base.Update(balance);
+			Account.NeedToRecalcPL = true;
+			return base.Update(balance);
 		}
 	}
 }

@@ -76,7 +76,7 @@ namespace TORLAFEN.API {
         public OrderState CurrentState => _states.Current?.OrderState ?? OrderState.SENT;
 
         [EditorBrowsableAttribute(EditorBrowsableState.Never)]
-        public ServerStrategy ServerStrategy { get; internal set; }
+        public Strategies.ServerStrategy ServerStrategy { get; internal set; }
 
         public Order OsmRoot => _versions.Current?.OsmRoot;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using TORLAFEN.Orders;
 
 namespace TORLAFEN.API
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TORLAFEN.API.Services;
 using TORLAFEN.API.Objects;
 using TORLAFEN.API.Bases;
 using DALLANIX.FuturesPairer;

@@ -6,7 +6,7 @@ namespace TORLAFEN.API
 
     using DALLANIX;
 
-    using FuturesPairer = DALLANIX.FuturesPairer;
+    using DFP = DALLANIX.FuturesPairer;
     using Pairer = TORLAFEN.Data.Pairer;
 
     /// <summary>
@@ -21,7 +21,7 @@ namespace TORLAFEN.API
         /// </summary>
         internal readonly bool Active = true;
         internal readonly int ID = 0;
-        internal readonly FuturesPairer.Transaction Transaction = null;
+        internal readonly DFP.Transaction Transaction = null;
 
         internal PositionFill(int pQuantity, double pPrice, Fill pSource)
         {
@@ -46,7 +46,7 @@ namespace TORLAFEN.API
             this.Timestamp = openTrade.Timestamp;
         }
 
-        internal PositionFill(int pQuantity, Fill pSource, FuturesPairer.Transaction transaction)
+        internal PositionFill(int pQuantity, Fill pSource, DFP.Transaction transaction)
         {
             this.Quantity = pQuantity;
             this.Price = (double)transaction.Price;

@@ -64,7 +64,7 @@ namespace TORLAFEN.API
 
         internal PostAllocationPair Serialize()
         {
-            ExternalAccount extAccount = null;
+            Data.ExternalAccount extAccount = null;
             if (_externalAccount != null) extAccount = _externalAccount.Serialize();
 
             return new PostAllocationPair

@@ -281,21 +281,21 @@ namespace TORLAFEN.API
                                (account == null && rl.Key.AccountID == null || account != null && account.ID == rl.Key.AccountID)).ToList();
 
             // Each step below relies on First returning null when nothing matches.
-            var limit = sorted.First(rl => rl.Key.IsFit(contract));
+            var limit = sorted.FirstOrNull(rl => rl.Key.IsFit(contract));
 
             if (limit == null)
             {
                 if (contract != null)
                 {
-                    limit = sorted.First(rl => rl.Key.IsFit(contract.BaseContract.Symbol));
+                    limit = sorted.FirstOrNull(rl => rl.Key.IsFit(contract.BaseContract.Symbol));
                     if (limit == null)
-                        limit = sorted.First(rl => rl.Key.IsFit(contract.BaseContract.Exchange, contract.BaseContract.ContractKind));
+                        limit = sorted.FirstOrNull(rl => rl.Key.IsFit(contract.BaseContract.Exchange, contract.BaseContract.ContractKind));
                     if (limit == null)
-                        limit = sorted.First(rl => rl.Key.IsFit((Exchange)null, contract.BaseContract.ContractKind));
+                        limit = sorted.FirstOrNull(rl => rl.Key.IsFit((Exchange)null, contract.BaseContract.ContractKind));
                     if (limit == null)
-                        limit = sorted.First(rl => rl.Key.IsFit(contract.BaseContract.Exchange, ContractKind.Unknown));
+                        limit = sorted.FirstOrNull(rl => rl.Key.IsFit(contract.BaseContract.Exchange, ContractKind.Unknown));
                     if (limit == null)
-                        limit = sorted.First(rl => rl.Key.IsFit(account));
+                        limit = sorted.FirstOrNull(rl => rl.Key.IsFit(account));
                     // The recursion ends because the repeated call passes a null account.
                     if (limit == null && account != null)
                         limit = Find(null, contract, riskProviderID, limitType);
@@ -304,7 +304,7 @@ namespace TORLAFEN.API
                 {
                     // With no contract, only the account-wide limit is looked for, and there is no
                     // fallback to the account-free limits.
-                    limit = sorted.First(rl => rl.Key.IsFit(account));                    
+                    limit = sorted.FirstOrNull(rl => rl.Key.IsFit(account));                    
                 }
             }
             return limit;

@@ -1,5 +1,6 @@
 using TORLAFEN.API.Bases;
 using TORLAFEN.Data;
+using TORLAFEN.Protocol;
 using System.Collections.Generic;
 
 namespace TORLAFEN.API

@@ -38,6 +38,10 @@ namespace TORLAFEN.API
         /// <summary>
         /// Open-ended stream: start and end are both DateTime.MaxValue, interval 0, updatable.
         /// </summary>
+        internal Subscription(Contract contract) : this(contract, SubscriptionType.Price)
+        {
+        }
+
         internal Subscription(Contract contract, SubscriptionType type) : this(contract, DateTime.MaxValue, DateTime.MaxValue, 0, true, type)
         {
         }

@@ -12,6 +12,7 @@ using TORLAFEN.API.Remoting;
 using TORLAFEN.Data;
 using TORLAFEN.HashTools;
 using TORLAFEN.Protocol;
+using TORLAFEN.Protocol.ContractMessage;
 
 namespace TORLAFEN.API
 {
@@ -258,7 +259,7 @@ namespace TORLAFEN.API
 
         public void RequestProductCalendar(BaseContract baseContract)
         {
-            _core.Write(new ClientRequest { Contracts = new ContractRequest { Info = new InfoRequest { Type = InfoRequestType.ProductCalendar, BaseContractID = baseContract.ID } } });
+            _core.RequestContractInfo(InfoRequestType.ProductCalendar, baseContract.ID);
         }
 
         public void RequestContractInfo(InfoRequestType type, Contract contract)
@@ -271,14 +272,168 @@ namespace TORLAFEN.API
             _core.SymbolLookupProcessor.Execute(criteria);
         }
 
+        /// <summary>
+        /// Looks up the one contract named symbol.
+        /// </summary>
+        internal void SymbolLookup(string symbol)
+        {
+            SymbolLookup(new SymbolLookupCriteria(symbol));
+        }
+
         public int RequestCreateContract(Contract contract)
         {
             return _core.RequestCreateContract(contract);
         }
 
-        public int SubmitContinuousContractRule(int baseContractID, ContinuousContractRule rule)
+        public int SubmitContinuousContractRule(ContinuousContractRule rule)
         {
-            return _core.SubmitContinuousContractRule(new UpdateContinuousContractRuleRequest { BaseContractID = baseContractID, Rule = rule?.ToContinuousContractRule() });
+            return _core.SubmitContinuousContractRule(new UpdateContinuousContractRuleRequest { Rule = ContinuousContractRule.ToContinuousContractRule(rule) });
+        }
+
+        #endregion
+
+        #region Orders
+
+        /// <summary>
+        /// A blank draft of a new order: fill it in and place it with PlaceOrderFromDraft.
+        /// </summary>
+        public OrderDraft CreateOrderDraft()
+        {
+            return new Draft(this, new Order(0), null);
+        }
+
+        /// <summary>
+        /// A draft that starts from the current version of order: change it and send it with
+        /// ModifyOrder.
+        /// </summary>
+        public OrderDraft CreateOrderDraft(Order order)
+        {
+            return new Draft(this, order, order.Versions.Current);
+        }
+
+        public Order PlaceOrder(Account account, Contract contract, OrderSide side, int quantity, OrderType type, double price, double price2)
+        {
+            var draft = CreateOrderDraft();
+            draft.Account = account;
+            draft.Contract = contract;
+            draft.Side = side;
+            draft.Quantity = quantity;
+            draft.Type = type;
+            draft.Price = price;
+            draft.Price2 = price2;
+            return PlaceOrderFromDraft(draft);
+        }
+
+        /// <summary>
+        /// Checks the draft, adds the new order under a local ID and sends it; the server's ID
+        /// replaces the local one with OnOrderConfirmed.
+        /// </summary>
+        public Order PlaceOrderFromDraft(OrderDraft draft)
+        {
+            CheckInvalidOrderParts(draft);
+            var order = CreateOrder(draft, true);
+            _core.Write(new ClientRequest { Order = GetCreateRequest(order, draft) });
+            return order;
+        }
+
+        /// <summary>
+        /// Sends a new version of the draft's order. Before the order is confirmed, the
+        /// modification waits and is sent with the confirmation.
+        /// </summary>
+        public void ModifyOrder(OrderDraft draft)
+        {
+            CheckInvalidOrderParts(draft);
+            var order = draft.Order;
+            int id = _core.GetNextLocalOrderID();
+            var version = draft.Version.Clone(id, order);
+            var command = NewCommand(id, CommandType.Modify, order, version, draft);
+            order.Versions.Add(version);
+            if (order.ID > 0) SendModifyRequest(order.ID, command, version);
+        }
+
+        public void CancelOrder(Order order)
+        {
+            var command = new Command(_core.GetNextLocalOrderID(), DateTime.UtcNow, CommandType.Cancel, CommandState.Sent, order, null, null);
+            order.Commands.Add(command);
+            if (order.ID > 0) SendCancelRequest(order.ID, command);
+        }
+
+        internal void CheckInvalidOrderParts(OrderDraft draft)
+        {
+            var invalid = draft.GetInvalidParts();
+            if (invalid != OrderParts.None)
+                throw new TORLAFENException("Invalid order parts: {0}", invalid);
+        }
+
+        /// <summary>
+        /// The order of the draft under a new local ID, with its first version, its create command
+        /// and the sent state; register adds it to Orders.
+        /// </summary>
+        internal Order CreateOrder(OrderDraft draft, bool register)
+        {
+            var order = draft.Order.Clone();
+            order.ID = _core.GetNextLocalOrderID();
+            order.Timestamp = DateTime.UtcNow;
+            var version = draft.Version.Clone(order.ID, order);
+            NewCommand(order.ID, CommandType.Create, order, version, draft);
+            order.Versions.Add(version);
+            order.States.Add(new State(OrderState.SENT, order));
+            if (register) _core.Orders.Add(order);
+            return order;
+        }
+
+        private static Command NewCommand(int id, CommandType type, Order order, Version version, OrderDraft draft)
+        {
+            var command = new Command(id, DateTime.UtcNow, type, CommandState.Sent, order, draft.IsManual, draft.SenderLocation) { Version = version };
+            version.Command = command;
+            order.Commands.Add(command);
+            return command;
+        }
+
+        internal OrderRequest GetCreateRequest(Order order, OrderDraft draft)
+        {
+            var version = order.Versions.Current;
+            return new OrderRequest
+            {
+                Order = order.Serialize(),
+                Command = version.Command.Serialize(),
+                Version = version.Serialize(),
+                OrderExtData = ExtData(order, version),
+                AllocBlock = order.AllocationBlock?.Serialize(),
+            };
+        }
+
+        internal void SendModifyRequest(int orderID, Command command, Version version)
+        {
+            var request = new OrderRequest { Command = command.Serialize(), Version = version.Serialize(), OrderExtData = ExtData(command.Order, version) };
+            ((Data.OrderChild)request.Command).OrderID = ((Data.OrderChild)request.Version).OrderID = orderID;
+            _core.Write(new ClientRequest { Order = request });
+        }
+
+        internal void SendCancelRequest(int orderID, Command command)
+        {
+            var request = new OrderRequest { Command = command.Serialize() };
+            ((Data.OrderChild)request.Command).OrderID = orderID;
+            _core.Write(new ClientRequest { Order = request });
+        }
+
+        private static OrderExtendedData ExtData(Order order, Version version)
+        {
+            var data = version.ExtData?.Serialize();
+            if (data != null) data.OrderID = order.ID;
+            return data;
+        }
+
+        /// <summary>
+        /// The draft the client hands out: a new order, or the next version of an existing one.
+        /// </summary>
+        private sealed class Draft : OrderDraft
+        {
+            internal Draft(TORLAFENClient client, Order order, Version current) : base(client)
+            {
+                Order = order;
+                Version = current != null ? current.Clone(current.ID, order) : new Version(order.ID, order);
+            }
         }
 
         #endregion
@@ -287,7 +442,7 @@ namespace TORLAFEN.API
 
         public void RequestMarginCalculation(MarginCalculatorRequest request)
         {
-            _core.RequestMarginCalculation(request.Serialize());
+            _core.RequestMarginCalculation(request.ToProtocol());
         }
 
         public void SubmitAllocationBlocks(AllocationBlockList allocationBlocks)
@@ -324,7 +479,6 @@ namespace TORLAFEN.API
                 Account = new AccountRequest
                 {
                     Operation = AccountOperation.CashAdjustment,
-                    Account = account.Serialize(),
                     Balance = new Data.Balance { AccountID = account.ID, CurrencyID = currency.ID, Amount = amount, Reason = reason, Comment = comment },
                     CashAdjustmentRevertTime = revertDateTime
                 }
@@ -424,6 +578,15 @@ namespace TORLAFEN.API
         internal void FireOnDisconnected(bool unexpected) { Raise(() => OnDisconnected?.Invoke(unexpected)); }
         internal void FireOnForciblyDisconnected(string message) { Raise(() => OnForciblyDisconnected?.Invoke(message)); }
         internal void FireOnError(Exception ex) { Raise(() => OnError?.Invoke(ex)); }
+
+        /// <summary>
+        /// True when a handler takes the error.
+        /// </summary>
+        internal bool FireOnError(SoftwareErrorException ex)
+        {
+            FireOnError((Exception)ex);
+            return OnError != null;
+        }
         internal void FireOnLoggedUserClientsChanged() { Raise(() => OnLoggedUserClientsChanged?.Invoke(LoggedUserClients)); }
         internal void FireOnRelationsChanged() { Raise(() => OnRelationsChanged?.Invoke()); }
         internal void FireOnTradersChanged() { Raise(() => OnTradersChanged?.Invoke()); }

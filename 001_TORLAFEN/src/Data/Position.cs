@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using ProtoSharp.Core;
 
 namespace TORLAFEN.Data
 {
@@ -11,14 +13,27 @@ namespace TORLAFEN.Data
 	{
 		#region Data Members
 
+		[Tag(1)]
 		public int AccountID;                               // R
+		[Tag(2)]
 		public int ContractID;			                    // R
+		[Tag(3)]
 		public int LongPosition;			                // R
+		[Tag(4)]
 		public int ShortPosition;			                // R
+		[Tag(5)]
 		public double AvgPriceLong;		                    // R
+		[Tag(6)]
 		public double AvgPriceShort;		                // R
+		[Tag(7)]
 		public DateTime Date;				                // R
+		[Tag(8)]
 		public DateTime Timestamp;			                // R
+		/// <summary>
+		/// The fills still open (not paired) in this position.
+		/// </summary>
+		[Tag(9)]
+		public List<Pairer.Transaction> OpenTrades;
 
 		#endregion Data Members
 
@@ -33,6 +48,15 @@ namespace TORLAFEN.Data
             {
                 return LongPosition - ShortPosition;
             }
+        }
+
+        /// <summary>
+        /// True when there is neither a long nor a short position (5 long and 5 short is flat but
+        /// not zero).
+        /// </summary>
+        public bool IsZero
+        {
+            get { return LongPosition == 0 && ShortPosition == 0; }
         }
         #endregion Public Methods
 

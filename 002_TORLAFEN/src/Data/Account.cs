@@ -54,7 +54,8 @@ namespace TORLAFEN.Data
 		Margins = 6,
 		ExternalAccountCredentials = 7,
 		MarginCalculation = 8,
-		Snapshot = 9
+		Snapshot = 9,
+		CashAdjustment = 10
 	}
 
 	public enum MarginAccountType

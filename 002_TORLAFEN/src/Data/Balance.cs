@@ -31,11 +31,26 @@ namespace TORLAFEN.Data
 		/// </summary>
 		[Tag(7)]
 		public EquityBalance	EquityBalance;
+		/// <summary>
+		/// Why an administrator changed the cash, with the comment, for a cash adjustment.
+		/// </summary>
+		[Tag(8)]
+		public CashChangeReason	Reason;
+		[Tag(9)]
+		public string			Comment;
 
 		public override string ToString()
 		{
 			return string.Format("Balance {0}/{1} #{2}: {3} cash {4} at {5:u}", AccountID, CurrencyID, SnapshotID, Amount, Cash, Date);
 		}
+	}
+
+	public enum CashChangeReason
+	{
+		Other = 0,
+		Deposit = 1,
+		Withdrawal = 2,
+		Correction = 3
 	}
 
 	/// <summary>

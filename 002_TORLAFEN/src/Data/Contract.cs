@@ -85,6 +85,44 @@ namespace TORLAFEN.Data
 		}
 
 		/// <summary>
+		/// Standard tenor that settles on the given date, counted from today with weekends skipped
+		/// (no holidays): today ON, the next business day TN, two business days SP, three SN,
+		/// then SP plus 1-3 weeks or 1-6, 9 and 12 months, rolled forward off a weekend. Any other
+		/// date gives NOT_SET.
+		/// </summary>
+		public static Tenor GetTenorFromDate(DateTime date)
+		{
+			DateTime day = date.Date, today = DateTime.Today;
+			DateTime spot = AddBusinessDays(today, 2);
+			if (day == today) return Tenor.ON;
+			if (day == AddBusinessDays(today, 1)) return Tenor.TN;
+			if (day == spot) return Tenor.SP;
+			if (day == AddBusinessDays(spot, 1)) return Tenor.SN;
+			for (int weeks = 1; weeks <= 3; weeks++)
+				if (day == AddBusinessDays(spot.AddDays(7 * weeks), 0))
+					return Tenor._1W + (weeks - 1);
+			for (int months = 1; months <= 6; months++)
+				if (day == AddBusinessDays(spot.AddMonths(months), 0))
+					return Tenor._1M + (months - 1);
+			if (day == AddBusinessDays(spot.AddMonths(9), 0)) return Tenor._9M;
+			if (day == AddBusinessDays(spot.AddMonths(12), 0)) return Tenor._1Y;
+			return Tenor.NOT_SET;
+		}
+
+		/// <summary>
+		/// Moves count business days on; with 0 it only rolls a weekend date to Monday.
+		/// </summary>
+		private static DateTime AddBusinessDays(DateTime day, int count)
+		{
+			while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday)
+				day = day.AddDays(1);
+			for (; count > 0; count--)
+				do day = day.AddDays(1);
+				while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday);
+			return day;
+		}
+
+		/// <summary>
 		/// Option suffix: "C" or "P" and the strike scaled by strikeDisplayFactor (0 means 1), e.g.
 		/// a put at 12.5 gives "P12.5". Contracts without a strike (a commodity future, say) get an
 		/// empty suffix, whatever their kind.

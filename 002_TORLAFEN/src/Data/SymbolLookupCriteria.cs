@@ -75,6 +75,12 @@ namespace TORLAFEN.Data
 			return (Min < strikePrice || Tools.EqualDouble(strikePrice, Min))
 				&& (strikePrice < Max || Tools.EqualDouble(strikePrice, Max));
 		}
+
+		/// <summary>Like In(double), but a strike within half a tick of a bound counts (float strikes round coarsely).</summary>
+		public bool In(double strikePrice, double tickSize)
+		{
+			return In(strikePrice) || Min - tickSize / 2 <= strikePrice && strikePrice <= Max + tickSize / 2;
+		}
 	}
 
 	/// <summary>

@@ -5,10 +5,10 @@ using TORLAFEN.Data;
 using TORLAFEN.Protocol;
 using TORLAFEN.API.Bases;
 using RiskMessage = TORLAFEN.Protocol.RiskMessage;
-using Data = TORLAFEN.Data.Monitoring;
 
 namespace TORLAFEN.API.Monitoring
 {
+	using Data = TORLAFEN.Data.Monitoring;
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	public class Monitor
 	{

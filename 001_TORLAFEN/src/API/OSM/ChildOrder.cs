@@ -1,4 +1,3 @@
-using TORLAFEN.API.Internals;
 
 namespace TORLAFEN.API.OSM
 {

@@ -1,5 +1,4 @@
 using System;
-using TORLAFEN.API.Markets;
 
 namespace TORLAFEN.API.Objects
 {

@@ -12,12 +12,11 @@ using System.Security.Permissions;
 using System.Runtime.CompilerServices;
 using System.Reflection;
 using System.Management;
+using Lifetime = System.Runtime.Remoting.Lifetime;
 
 using TORLAFEN.API;
 using TORLAFEN.API.Remoting;
 using TORLAFEN.API.MarginCalculator;
-using TORLAFEN.Configuration;
-using TORLAFEN.Communication;
 using TORLAFEN.Data;
 
 namespace TORLAFEN.API.Remoting

@@ -15,8 +15,6 @@ using System.Xml;
 using TORLAFEN.API;
 using TORLAFEN.API.Remoting;
 using TORLAFEN.API.MarginCalculator;
-using TORLAFEN.Configuration;
-using TORLAFEN.Communication;
 using TORLAFEN.Data;
 
 namespace TORLAFEN.API.OSM.Info

@@ -28,15 +28,15 @@ namespace TORLAFEN.API.Strategies.Info
         /// Returns a new list with one fresh entry for each declared parameter, so callers can fill
         /// it without touching the definitions in Params.
         /// </summary>
-        public ServerStrategyParamList CreateParamList()
+        public TORLAFEN.API.Strategies.ServerStrategyParamList CreateParamList()
         {
-            var list = new ServerStrategyParamList(new ServerStrategyParam[0]);
+            var list = new TORLAFEN.API.Strategies.ServerStrategyParamList(new TORLAFEN.API.Strategies.ServerStrategyParam[0]);
             foreach (var param in Params)
                 list.SetParam(param.CreateParam(), null);
             return list;
         }
 
-        public void ValidateParamList(ServerStrategyParamList list)
+        public void ValidateParamList(TORLAFEN.API.Strategies.ServerStrategyParamList list)
         {
             if (list == null)
                 throw new ArgumentNullException("list");
@@ -66,7 +66,7 @@ namespace TORLAFEN.API.Strategies.Info
             // Keys are stored in NormalizeName form, and the indexer normalizes too. Two types
             // with the same normalized name keep only the later one.
             foreach (var type in Tools.NotNull(data))
-                _list[ServerStrategyParam.NormalizeName(type.Type)] = new ServerStrategy(type);
+                _list[TORLAFEN.API.Strategies.ServerStrategyParam.NormalizeName(type.Type)] = new ServerStrategy(type);
         }
 
         public ServerStrategy this[string strategyType]
@@ -75,7 +75,7 @@ namespace TORLAFEN.API.Strategies.Info
             {
                 ServerStrategy result;
                 // An unknown strategy type gives null rather than an exception.
-                return _list.TryGetValue(ServerStrategyParam.NormalizeName(strategyType), out result) ? result : null;
+                return _list.TryGetValue(TORLAFEN.API.Strategies.ServerStrategyParam.NormalizeName(strategyType), out result) ? result : null;
             }
         }
 
