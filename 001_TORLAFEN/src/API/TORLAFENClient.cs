@@ -36,6 +36,7 @@ namespace TORLAFEN.API
             ThreadingPolicy = new ThreadingPolicy();
             _core = new Core(this);
             Administrator = new AdministratorExtenstion(this, _core);
+            _core.SetLoggingConfig(new LoggingConfiguration());
             // Core.VerifyConnection runs on the thread that created the client, from its message loop.
             _timer = new Timer { Interval = VerifyInterval };
             _timer.Tick += (sender, e) => _core.VerifyConnection();

@@ -12,7 +12,7 @@ namespace TORLAFEN.API
 
         /// <summary>
         /// The version in effect: the newest one that created the order or whose command was
-        /// accepted. Pending and rejected modifications do not replace it.
+        /// accepted or executed. Pending and failed modifications do not replace it.
         /// </summary>
         public Version Current
         {
@@ -50,7 +50,8 @@ namespace TORLAFEN.API
             foreach (var version in Values)
             {
                 var command = version.Command;
-                if (command == null || command.Type == CommandType.Create || command.State == CommandState.Accepted)
+                if (command == null || command.Type == CommandType.Create
+                    || command.State == CommandState.Accepted || command.State == CommandState.Executed)
                     current = version;
             }
             _current = current ?? Last;

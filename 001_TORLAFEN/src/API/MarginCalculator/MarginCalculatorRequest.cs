@@ -89,10 +89,10 @@ namespace TORLAFEN.API.MarginCalculator
                     foreach (var leg in order.Contract.Legs)
                     {
                         contractToPosition.TryGetValue(leg.Contract, out currentValue);
-                        contractToPosition[leg.Contract] = currentValue + (order.Qty * (Tools.IsBuySide(order.Side) ? 1 : -1) * leg.Weight);
+                        contractToPosition[leg.Contract] = currentValue + (long)(order.Qty * (Tools.IsBuySide(order.Side) ? 1 : -1) * leg.Weight);
                         var baseContract = leg.Contract.ParentContract?.BaseContract ?? leg.Contract.BaseContract;
                         baseContractToPosition.TryGetValue(baseContract, out currentValue);
-                        baseContractToPosition[baseContract] = currentValue + (order.Qty * (Tools.IsBuySide(order.Side) ? 1 : -1) * leg.Weight);
+                        baseContractToPosition[baseContract] = currentValue + (long)(order.Qty * (Tools.IsBuySide(order.Side) ? 1 : -1) * leg.Weight);
                     }
                 }
                 else
