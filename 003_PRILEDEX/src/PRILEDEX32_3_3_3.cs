@@ -736,6 +736,7 @@ namespace PRILEDEX
 
         void torlafenClient1_OnError(Exception ex)
         {
+            if (OnError != null) OnError(ex.Message);
         }
 
         /// <summary>

@@ -105,7 +105,9 @@ namespace TORLAFEN.API
             // serves both option types.
             int isputmod = isput ? -1 : 1;
             double l = -Math.Log(0.15);
-            double u = -Math.Log(Double.Epsilon);
+            // u is -ln(DBL_MIN), the smallest normal double, as in Jaeckel; Double.Epsilon (the
+            // smallest denormal) skews the wing fits by about 3%.
+            double u = -Math.Log(2.2250738585072014E-308);
             double beta;
             double g = (forward - strike)*isputmod;
             // When the option is at the money, the price is linear in volatility: price = vol *

@@ -108,6 +108,8 @@ namespace TORLAFEN.API
     /// Runs all three checks before giving up, so one call can park a subscription under several
     /// keys at once. It proceeds to the underlying month only when the calendar is known and, for
     /// back adjustment, the offsets are too.
+    /// A replay may park a subscription again under a key it already waits on (the calendar came
+    /// before the offsets); it is kept there once, so the month is subscribed once.
     /// </summary>
     public void Subscribe(ContinuousSubscription subscription, bool isPermanent)
     {
@@ -133,7 +135,7 @@ namespace TORLAFEN.API
         var key = new PendingKey(subscription.PendingCalendarID, PendingKeyType.Calendar);
         PendingParameters ds;
         if (_pendings.TryGetValue(key, out ds))
-          ds.Subscriptions.Add(subscription);
+          if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription);
         else
           _pendings[key] = new PendingParameters(subscription, isPermanent);
         _core.Client.RequestProductCalendar(baseContract);
@@ -148,7 +150,7 @@ namespace TORLAFEN.API
         var key = new PendingKey(subscription.PendingOffsetsID, PendingKeyType.Offsets);
         PendingParameters ds;
         if (_pendings.TryGetValue(key, out ds))
-          ds.Subscriptions.Add(subscription);
+          if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription);
         else
           _pendings[key] = new PendingParameters(subscription, isPermanent);
         _core.RequestContinuousContractOffsets(contract);
@@ -180,7 +182,7 @@ namespace TORLAFEN.API
           var key = new PendingKey(subscription.PendingContractID, PendingKeyType.Contract);
           PendingParameters ds;
           if (_pendings.TryGetValue(key, out ds))
-            ds.Subscriptions.Add(subscription);
+            if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription);
           else
             _pendings[key] = new PendingParameters(subscription, isPermanent);
           // The lookup symbol is the base symbol plus the month-year of the expiration month; its

@@ -599,7 +599,9 @@ namespace TORLAFEN.API
 				ExpirationDate = ExpirationDate,
 				ExpirationMonth = ExpirationMonth,
 				ExpirationType = ExpirationType,
-				ParentID = ParentContract?.ID ?? 0
+				ParentID = ParentContract?.ID ?? 0,
+				// A compound is described by its legs (e.g. one made by CustomCompound.ToContract).
+				Compound = IsCompound ? new TORLAFEN.Data.Compound { CompoundType = CompoundType, Legs = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(Legs, (leg, i) => new TORLAFEN.Data.CompoundLeg { LegNo = i, ContractID = leg.Contract.ID, Quantity = leg.Quantity, Weight = leg.Weight })) } : null
 			};
 		}
 

@@ -7,8 +7,9 @@ using TORLAFEN.Data;
 namespace TORLAFEN.API
 {
 	/// <summary>
-	/// Builds API contracts from data records. The same "equity, futures family or spot forex" test
-	/// appears in GetExpirationDate, GetSortKey and GetSymbol, so keep all three in step.
+	/// Builds API contracts from data records. Equities and spot forex have no expiration
+	/// (GetExpirationDate, GetSortKey); GetSymbol also takes the server's symbol for the futures
+	/// family.
 	/// </summary>
 	internal class CreateContract : ICreateContract
 	{
@@ -61,16 +62,17 @@ namespace TORLAFEN.API
 
 		private static DateTime GetExpirationDate(BaseContract baseContract, Data.Contract contract, ContractKind contractKind)
 		{
-			// Returns MaxValue when the kind is EQUITY, when the base kind is FUTURE, OPT_ON_FUT,
-			// OPT_ON_FUT_SPREAD or SPOTFOREX.
-			if (!(contractKind != ContractKind.EQUITY && baseContract.ContractKind != ContractKind.FUTURE && baseContract.ContractKind != ContractKind.OPT_ON_FUT && baseContract.ContractKind != ContractKind.OPT_ON_FUT_SPREAD) || baseContract.ContractKind == ContractKind.SPOTFOREX)
+			// Returns MaxValue when the kind is EQUITY or the base kind is SPOTFOREX: those never
+			// expire. Futures and their options keep their date (the futures family gave MaxValue
+			// and a 201712 sort key here, so every month read as Z17).
+			if (contractKind == ContractKind.EQUITY || baseContract.ContractKind == ContractKind.SPOTFOREX)
 				return DateTime.MaxValue;
 			return contract.ExpirationDate;
 		}
 
 		private static ContractSortKey GetSortKey(Data.Contract contract, BaseContract baseContract, ContractKind contractKind, DateTime expirationDate)
 		{
-			if (!(contractKind != ContractKind.EQUITY && baseContract.ContractKind != ContractKind.FUTURE && baseContract.ContractKind != ContractKind.OPT_ON_FUT && baseContract.ContractKind != ContractKind.OPT_ON_FUT_SPREAD) || baseContract.ContractKind == ContractKind.SPOTFOREX)
+			if (contractKind == ContractKind.EQUITY || baseContract.ContractKind == ContractKind.SPOTFOREX)
 			{
 				var key = new ContractSortKey(baseContract.Symbol, 201712, 0);
 				return key;

@@ -228,7 +228,7 @@ namespace TORLAFEN.API
 						CompoundType = CompoundType,
 						Legs = new System.Collections.Generic.List<Data.CompoundLeg>(Legs.Count)
 					},
-					ContractKind = ContractKind.UNSPECIFIED,
+					ContractKind = ContractKind.Compound, // so the contract keeps its legs and compound type
 					ContractSize = 0,
 					ExpirationDate = DateTime.MaxValue,
 					ExpirationMonth = 0,

@@ -70,6 +70,7 @@ namespace TORLAFEN.API
     /// </summary>
     internal SimpleSymbolLookupCriteria(Data.SymbolLookupCriteria symbolLookup, Core core) : base(symbolLookup.ID)
     {
+      ContractKinds = new ContractKindList();
       AdditionalExpression = null;
       Data = symbolLookup;
       if (Data.ExchangeID != 0) _exchange = core.Exchanges[Data.ExchangeID];

@@ -62,6 +62,10 @@ namespace TORLAFEN.API
         public readonly List<DataFeedEntitlement> DataFeedEntitlements = new List<DataFeedEntitlement>();
 
         public AdministratorExtenstion Administrator { get; private set; }
+        /// <summary>
+        /// Starts, stops and follows the server-side strategies.
+        /// </summary>
+        public Strategies.ServerStrategyManager ServerStrategyManager => _core.ServerStrategyManager;
         public ThreadingPolicy ThreadingPolicy { get; private set; }
         public bool TrackUnhandledExceptions { get; set; }
         public bool IsConnected => _core.CompleteConnected;
@@ -168,14 +172,18 @@ namespace TORLAFEN.API
 
         #region Prices and contracts
 
+        /// <summary>
+        /// A user subscription, not a permanent one (those are the position-driven ones that lock
+        /// the contract), so Unsubscribe can end it.
+        /// </summary>
         public void Subscribe(Contract contract)
         {
-            _core.DoSubscription(true, contract, true);
+            _core.DoSubscription(true, contract, false);
         }
 
         public void Unsubscribe(Contract contract)
         {
-            _core.DoSubscription(false, contract, true);
+            _core.DoSubscription(false, contract, false);
         }
 
         public void SubscribeDOM(Contract contract)
@@ -251,6 +259,15 @@ namespace TORLAFEN.API
         }
 
         /// <summary>
+        /// Dealer quotes for a forex deal (a swap when swapToContract is set), raised as
+        /// OnDealQuoteUpdated until CancelSubscription.
+        /// </summary>
+        public DealQuoteSubscription RequestDealQuote(Contract contract, Contract swapToContract, int quantity, int quantity2, Currency currency, OrderSide side, DateTime endDate)
+        {
+            return (DealQuoteSubscription)Request(new DealQuoteSubscription(contract, swapToContract, quantity, quantity2, currency, side, endDate));
+        }
+
+        /// <summary>
         /// Asks for the contracts of a base contract; they arrive with OnContractsChanged.
         /// </summary>
         public void RequestContracts(BaseContract baseContract)
@@ -284,6 +301,14 @@ namespace TORLAFEN.API
         public int RequestCreateContract(Contract contract)
         {
             return _core.RequestCreateContract(contract);
+        }
+
+        /// <summary>
+        /// An empty compound: add its legs, then ToContract gives the contract to create or trade.
+        /// </summary>
+        public CustomCompound CreateCustomCompound(CompoundType compoundType)
+        {
+            return new CustomCompound(_core, compoundType);
         }
 
         public int SubmitContinuousContractRule(ContinuousContractRule rule)

@@ -6,11 +6,11 @@ namespace TORLAFEN.API
 	/// <summary>Exposes trader information.</summary>
 	public class Trader : NamedObject
 	{
-		private readonly AccountList _accounts;
-		private readonly OrderList _orders;
+		private readonly AccountList _accounts = new AccountList();
+		private readonly OrderList _orders = new OrderList();
 
 		/// <summary>
-		/// Accounts and orders are never assigned here, so both properties stay null as shown.
+		/// Accounts and orders start empty; Core fills them as traders and orders load.
 		/// </summary>
 		internal Trader(Data.Trader trader, TraderCategory cat)
 			: base((trader as Data.IDEntity).ID, trader.Name)
