@@ -89,16 +89,20 @@ namespace TORLAFEN.API.Tests
 				var client = session.Client;
 				RiskLimitDataList received = null;
 				Account locked = null;
+				Contract contractLocked = null;
 				Push(session, new ClientResponse { Risk = new RiskRequest { Response = new RiskResponse { Limits = new List<RiskLimit>
 					{
 						new Protocol.RiskLimitValue { ProviderId = 1, AccountId = 10, Type = LimitType.MaxOrderQty, Value = 0, Status = RiskLimitStatus.Live, Submitter = "risk" },
+						new Protocol.RiskLimitValue { ProviderId = 1, ContractId = 71, Type = LimitType.MaxOrderQty, Value = 0, Status = RiskLimitStatus.Live },
 					} } } },
 					done =>
 					{
+						client.OnContractRiskLimitChanged += contract => contractLocked = contract;
 						client.OnRiskLimitDetailsReceived += list => received = list;
 						client.OnAccountRiskLimitChanged += account => { locked = account; done(); };
 					});
-				var limit = received.Values[0];
+				Assert.Equal(RiskLimitsType.Locked, contractLocked.RiskLimitsTypes[1]);
+				var limit = received[new RiskLimitEntity(LimitType.MaxOrderQty, client.Accounts[10], null, null, null, null, null, null, 1)];
 				Assert.Equal("0", limit.Limit.GetEditString());
 				Assert.Equal(10, limit.Key.AccountID);
 				Assert.Same(client.Accounts[10], locked);
@@ -171,7 +175,8 @@ namespace TORLAFEN.API.Tests
 				var newRule = Rule.Create("Net liq", true, false, RuleScope.CreateAnyAccount("ACC*"), ExitMethodDescription.CreateBasicExit(false), false, false, false, 0,
 					TriggerCondition.Create("NetLiq < 0"), null, null);
 				CompletionResult result = null;
-				session.Await(done => monitor.OnRuleAdded += rule => done(), () => monitor.AddRule(newRule, r => result = r));
+				Action completed = null;
+				session.Await(done => completed = done, () => monitor.AddRule(newRule, r => { result = r; completed(); }));
 				Assert.True(result.Success);
 				var added = monitor.Rules[9];
 				Assert.Equal(new object[] { "Net liq", "ACC*", "NetLiq < 0" }, new object[] { added.Name, added.Scope.PreFilterAccount, added.WarningCondition.Text });
@@ -202,10 +207,9 @@ namespace TORLAFEN.API.Tests
 						FailedOperation = new Data.Monitoring.FailedOperation { GUID = request.Risk.MonitoringData.Rules[0].GUID, FailureMessage = "bad condition" },
 					} } } };
 				CompletionResult result = null;
-				var finished = new System.Threading.ManualResetEventSlim();
-				session.Ui.Invoke(() => monitor.AddRule(Rule.Create("r", true, false, RuleScope.CreateAnyTrader("*"), ExitMethodDescription.CreateBasicExit(true), false, false, false, 0,
-					TriggerCondition.Create("?"), null, null), r => { result = r; finished.Set(); }));
-				Assert.True(finished.Wait(10000));
+				Action completed = null;
+				session.Await(done => completed = done, () => monitor.AddRule(Rule.Create("r", true, false, RuleScope.CreateAnyTrader("*"), ExitMethodDescription.CreateBasicExit(true), false, false, false, 0,
+					TriggerCondition.Create("?"), null, null), r => { result = r; completed(); }));
 				Assert.False(result.Success);
 				Assert.Equal("bad condition", result.FailureMessage);
 				Assert.Equal(0, monitor.Rules.Count);
@@ -290,6 +294,23 @@ namespace TORLAFEN.API.Tests
 				var serverError = Assert.IsType<TORLAFENError>(error);
 				Assert.Equal("Order rejected", serverError.Message);
 				Assert.Same(client.Traders[5], serverError.Trader);
+			}
+		}
+
+		// Job S24: a response the client cannot process (a signal of an unknown rule) raises
+		// OnError and is reported to the server as a system message.
+		[Fact]
+		public void UnprocessableResponseIsReported()
+		{
+			using (var session = Admin())
+			{
+				Exception error = null;
+				Push(session, new ClientResponse { Risk = new RiskRequest { MonitoringData = new MonitoringData { Signals = new List<Data.Monitoring.Signal> { new Data.Monitoring.Signal { ID = 1, RuleID = 99, BalanceGroup = "ACC1" } } } } },
+					done => session.Client.OnError += e => { error = e; done(); });
+				Assert.IsType<UnknownServerResponseException>(Assert.IsType<SoftwareErrorException>(error).InnerException);
+				var report = Last(session, r => r.Message?.ChatMessage);
+				Assert.Equal(0, report.ToUserID);
+				Assert.Contains("unknown rule: 99", report.Exception);
 			}
 		}
 

@@ -15,9 +15,10 @@ namespace TORLAFEN.API.Tests
 		internal static APIData Login(string optionModel = "2")
 		{
 			var login = LoginTests.Login();
-			login.BaseContracts.Add(new Data.BaseContract { ID = 8, Name = "ES options", Symbol = "OES", GroupID = 3, CurrencyID = 1, Active = true, TickSize = 0.0001, PriceFormat = 4, ContractKind = Data.ContractKind.Option,
+			login.BaseContracts[0].Description = "E-mini S&P 500";
+			login.BaseContracts.Add(new Data.BaseContract { ID = 8, Name = "ES options", Description = "ES Options", Symbol = "OES", GroupID = 3, CurrencyID = 1, Active = true, TickSize = 0.0001, PriceFormat = 4, ContractKind = Data.ContractKind.Option,
 				ExtParams = new List<BaseContractExtendedParameter> { new BaseContractExtendedParameter { ID = 1, BaseContractID = 8, Name = "OptionModel", Value = optionModel } } });
-			login.BaseContracts.Add(new Data.BaseContract { ID = 9, Name = "10Y Note", Symbol = "ZN", GroupID = 3, CurrencyID = 1, Active = true, TickSize = 1.0 / 64, PriceFormat = -32, ContractKind = Data.ContractKind.Future });
+			login.BaseContracts.Add(new Data.BaseContract { ID = 9, Name = "10Y Note", Description = "10 Year Note", Symbol = "ZN", GroupID = 3, CurrencyID = 1, ContractSize = 1000, DayClose = new TimeSpan(16, 0, 0), Active = true, TickSize = 1.0 / 64, PriceFormat = -32, ContractKind = Data.ContractKind.Future });
 			var note = LoginTests.Contract(91, 9, 202703, "ZNH27");
 			note.TickSize = 1.0 / 64;
 			login.Contracts.Add(note);

@@ -90,6 +90,38 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 	
+		// Job S17: a cancel issued before the confirmation waits for the server ID; the confirmation links the OCO pair.
+		[Fact]
+		public void CancelBeforeConfirmationIsSentWithTheServerIDAndOCOIsLinked()
+		{
+			using (var session = new LoggedInClient(LoginTests.Login()))
+			{
+				var client = session.Client;
+				var layer = session.Layer;
+				int nextID = 500;
+				layer.Answer = r => r.Order?.Order != null && nextID == 500 ? new[] { Confirm(r, nextID++, 900) } : None;
+				Order first = null, second = null;
+				session.Await(done => client.OnOrderConfirmed += (o, old) => done(),
+					() => first = client.PlaceOrder(client.Accounts[10], client.Contracts.GetContract(71), OrderSide.Buy, 1, OrderType.Limit, 3990, 0));
+				session.Ui.Invoke(() =>
+				{
+					second = client.PlaceOrder(client.Accounts[10], client.Contracts.GetContract(71), OrderSide.Sell, 1, OrderType.Limit, 4010, 0);
+					client.CancelOrder(second);
+				});
+				var create = layer.Requests.Last(r => r.Order?.Order != null);
+				Assert.Equal(second.ID, create.Order.Order.ID);
+				Assert.DoesNotContain(layer.Requests, r => r.Order?.Command?.Type == CommandType.Cancel);
+
+				var confirmation = Confirm(create, 501, 901);
+				confirmation.Order.OCOOrderLink = new OCOOrderLink { FirstOrderID = 500, SecondOrderID = 501 };
+				session.Await(done => client.OnOrderConfirmed += (o, old) => { if (o == second) done(); }, () => layer.Send(confirmation));
+				var cancel = layer.Requests.Last(r => r.Order?.Command?.Type == CommandType.Cancel).Order.Command;
+				Assert.Equal(501, cancel.OrderID);
+				Assert.Same(first, second.OCO);
+				Assert.Same(second, first.OCO);
+			}
+		}
+
 		/// <summary>
 		/// The login snapshot with an ES contract of size 50, a filled buy of 2 at 4000 in ACC1,
 		/// the account's net position of it and 100,000 USD cash.
@@ -181,9 +213,8 @@ namespace TORLAFEN.API.Tests
 				var sent = session.Layer.Requests.Last(r => r.AllocationBlocks != null).AllocationBlocks.Items[0];
 				Assert.Equal(new[] { 11, 12 }, sent.AllocationMap.Select(i => i.AccountId));
 				Assert.Equal(new[] { 1, 3 }, sent.AllocationMap.Select(i => i.Weight));
-				Console.WriteLine("DBG " + blocks.Count + " " + string.Join(",", blocks.Select(b => b.Name + ":" + b.Items.Count)));
 				var received = blocks["Split"];
-				Assert.Same(client.Accounts[12], received.Items[1].Account);
+				Assert.Equal(new[] { client.Accounts[11], client.Accounts[12] }, received.Items.Select(i => i.Account));
 				Assert.Equal(4, received.TotalLots);
 
 				PostAllocationCheckResult result = PostAllocationCheckResult.NotValid;
@@ -236,6 +267,10 @@ namespace TORLAFEN.API.Tests
 				Assert.Equal(request.RequestID, response.RequestID);
 				Assert.Equal(6000, response.InitialMarginRequirements);
 				Assert.Equal(5500, response.MaintenanceMarginRequirements);
+
+				int before = session.Layer.Requests.Count;
+				session.Ui.Invoke(() => client.RequestMarginCalculation(new MarginCalculator.MarginCalculatorRequest(client.Accounts[10])));
+				Assert.Equal(before, session.Layer.Requests.Count);
 			}
 		}
 
@@ -279,6 +314,50 @@ namespace TORLAFEN.API.Tests
 					var compound = client.CreateCustomCompound(CompoundType.STRADDLE);
 					Assert.Equal(CustomCompoundError.IncorrectLegs, compound.Verify(CustomCompoundOrderType.Debit));
 				});
+			}
+		}
+
+		// Job S16: with greek calculation on, live quotes of an option and its future give the option its greeks.
+		[Fact]
+		public void GreeksFollowLiveOptionPrices()
+		{
+			var login = LoginTests.Login();
+			login.BaseContracts.Add(new Data.BaseContract { ID = 8, Name = "ES options", Symbol = "OES", GroupID = 3, CurrencyID = 1, Active = true, TickSize = 0.25, PriceFormat = -2, ContractKind = Data.ContractKind.Option,
+				ExtParams = new List<BaseContractExtendedParameter> { new BaseContractExtendedParameter { BaseContractID = 8, Name = "OptionModel", Value = "2" } } });
+			login.Contracts[0].TickSize = 0.25;
+			var call = LoginTests.Contract(81, 8, 202612, "OESZ26 C4000");
+			call.ParentID = 71;
+			call.ContractKind = Data.ContractKind.Option;
+			call.Strike = 4000;
+			call.ExpirationTime = DateTime.UtcNow.AddDays(90);
+			call.TickSize = 0.25;
+			call.ContractSize = 50;
+			login.Contracts.Add(call);
+			using (var session = new LoggedInClient(login))
+			{
+				var client = session.Client;
+				var ui = session.Ui;
+				// Greek calculation is chosen while disconnected: the program logs in again with it on.
+				ui.Invoke(() => client.Disconnect());
+				for (int i = 0; i < 100 && !ui.Invoke(() => { try { client.IsGreekCalculationEnabled = true; return true; } catch (InvalidOperationException) { return false; } }); i++)
+					System.Threading.Thread.Sleep(50);
+				Assert.True(client.IsGreekCalculationEnabled);
+				session.Await(done => client.OnLoginComplete += () => done(), () =>
+				{
+					session.Layer.Send(new ClientResponse { InitializationResponse = login });
+					client.Connect("127.0.0.1", session.Server.Port, "trader", "secret", false);
+				});
+
+				var option = client.Contracts.GetContract(81);
+				Assert.NotNull(option.OptionModel);
+				ui.Invoke(() => client.Subscribe(option));
+				session.Layer.Send(new ClientResponse { Price = new PriceResponse { Quote = new Quote { ContractID = 71, FullQuote = true, BidPrice = 3999.75, AskPrice = 4000.25, LastPrice = 4000 } } });
+				session.Layer.Send(new ClientResponse { Price = new PriceResponse { Quote = new Quote { ContractID = 81, FullQuote = true, BidPrice = 159, AskPrice = 161, LastPrice = 160 } } });
+				Price price = null;
+				session.Await(done => client.OnPriceChanged += (c, p) => { if (c == option && p.Delta != 0) { price = p; done(); } }, () => { });
+				Assert.InRange(price.Delta, 0.4, 0.7);
+				Assert.True(price.ImpliedVolatility > 0);
+				Assert.True(price.Gamma > 0);
 			}
 		}
 }

@@ -182,8 +182,13 @@ namespace TORLAFEN.API
             }
 
             // Only the worker thread applies the update, so price writes stay off the thread-pool
-            // threads.
-            _results.Enqueue(new APIAction(() => contract.InternalCurrentPrice.Update(cq, 0f)));
+            // threads. The price event that follows (posted to the client's thread) lets the
+            // program see the greeks, which may be ready after the quote's own event was raised.
+            _results.Enqueue(new APIAction(() =>
+            {
+                contract.InternalCurrentPrice.Update(cq, 0f);
+                _core.Client.FireOnPriceChanged(contract, contract.InternalCurrentPrice);
+            }));
         }
 
         #endregion

@@ -58,6 +58,7 @@ internal class Log {
 
     [Conditional("DEBUG")]
     public static void WriteLine(string format, params object[] args) {
+        TORLAFEN.Data.Log.WriteLine(TORLAFEN.Data.Severity.Info, format, args);
     }
 
     [Conditional("DEBUG")]

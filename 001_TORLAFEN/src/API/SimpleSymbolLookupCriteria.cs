@@ -128,11 +128,12 @@ namespace TORLAFEN.API
       set
       {
         // Resetting Min to double.MinValue while Max is already double.MaxValue drops the range
-        // entirely, so an unbounded range is stored as null rather than as an object.
+        // entirely, so an unbounded range is stored as null rather than as an object. A new range
+        // starts open on both ends (not at 0), so setting one bound leaves the other open.
         if (Math.Abs(value - double.MinValue) < 1 && Data.StrikeRange != null &&
             Math.Abs(Data.StrikeRange.Max - double.MaxValue) < 1) Data.StrikeRange = null;
         else
-          (Data.StrikeRange ?? (Data.StrikeRange = new Data.StrikeRange())).Min = value;
+          (Data.StrikeRange ?? (Data.StrikeRange = new Data.StrikeRange { Min = double.MinValue, Max = double.MaxValue })).Min = value;
       }
     }
 
@@ -146,7 +147,7 @@ namespace TORLAFEN.API
         if (Math.Abs(value - double.MaxValue) < 1 && Data.StrikeRange != null &&
             Math.Abs(Data.StrikeRange.Min - double.MinValue) < 1) Data.StrikeRange = null;
         else
-          (Data.StrikeRange ?? (Data.StrikeRange = new Data.StrikeRange())).Max = value;
+          (Data.StrikeRange ?? (Data.StrikeRange = new Data.StrikeRange { Min = double.MinValue, Max = double.MaxValue })).Max = value;
       }
     }
 

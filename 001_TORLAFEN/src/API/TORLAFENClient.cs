@@ -466,9 +466,13 @@ namespace TORLAFEN.API
 
         #region Accounts, risk and administration
 
+        /// <summary>
+        /// A request with nothing left to calculate (ToProtocol gives null) is not sent.
+        /// </summary>
         public void RequestMarginCalculation(MarginCalculatorRequest request)
         {
-            _core.RequestMarginCalculation(request.ToProtocol());
+            var data = request.ToProtocol();
+            if (data != null) _core.RequestMarginCalculation(data);
         }
 
         public void SubmitAllocationBlocks(AllocationBlockList allocationBlocks)

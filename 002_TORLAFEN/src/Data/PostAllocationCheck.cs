@@ -36,7 +36,9 @@ namespace TORLAFEN.Data
 		Allowed,
 		/// <summary>The permission is taken from the parent account.</summary>
 		Parent,
-		/// <summary>Post-allocation is not allowed.</summary>
-		Disallowed,
+		/// <summary>Post-allocation is not allowed: the same value as None, since the callers take an
+		/// account that is not a post-allocation account as one that may not post-allocate (the
+		/// order account of a post-allocation must not be None, its targets must be Disallowed).</summary>
+		Disallowed = None,
 	}
 }

@@ -24,8 +24,8 @@ namespace TORLAFEN.API.OSM
       /// <param name="paramName">Param name.</param>
       public IAlgoParam this[string paramName]
       {
-         // A name that is not present throws KeyNotFoundException instead of returning null.
-         get { return _params[paramName]; }
+         // A name that is not present gives null, which Algo.ValidateData reports as a missing param.
+         get { AlgoParam param; return _params.TryGetValue(paramName, out param) ? param : null; }
       }
 
 
