@@ -1,46 +1,42 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.Threading;
-using System.Windows.Forms;
-using TORLAFEN.Data;
+using System.IO;
 using TORLAFEN.Protocol;
 using Xunit;
 
 namespace TORLAFEN.API.Tests
 {
-	// Job S28: a client hosted over IPC is used from another client; its events reach the caller.
+	// Job S28: one process hosts its client over IPC, another uses it and gets its events.
 	public class RemotingTests
 	{
 		[Fact]
-		public void HostedClientIsReachedAndRaisesItsEventsAtTheCaller()
+		public void HostedClientIsReachedFromAnotherProcess()
 		{
 			string name = "torlafen-" + Process.GetCurrentProcess().Id;
 			using (var session = new LoggedInClient(LoginTests.Login()))
 			{
 				Assert.True(session.Ui.Invoke(() => session.Client.StartRemoteHost(name)));
-				var received = new ManualResetEventSlim();
-				string news = null;
-				string spec = null;
-				// The caller runs on a thread of its own with a message loop, as another process would.
-				var caller = new Thread(() =>
+				string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RemoteCaller.exe");
+				bool mono = Type.GetType("Mono.Runtime") != null;
+				var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + name + " 10")
 				{
-					var remote = TORLAFENClient.ConnectRemote(name);
-					spec = remote.Accounts[10].Spec;
-					remote.OnNewsMessage += (channel, message) => { news = channel + ": " + message; received.Set(); };
-					session.Layer.Send(new ClientResponse { Message = new MessageRequest { NewsMessage = new Data.NewsMessage { ChannelID = -1, Message = "hello" } } });
-					var until = DateTime.Now.AddSeconds(10);
-					while (!received.IsSet && DateTime.Now < until)
+					UseShellExecute = false,
+					RedirectStandardOutput = true,
+				};
+				using (var caller = Process.Start(info))
+				{
+					try
 					{
-						Application.DoEvents();
-						Thread.Sleep(20);
+						Assert.Equal("spec ACC1", caller.StandardOutput.ReadLine());
+						Assert.Equal("subscribed", caller.StandardOutput.ReadLine());
+						session.Layer.Send(new ClientResponse { Message = new MessageRequest { NewsMessage = new Data.NewsMessage { ChannelID = -1, Message = "hello" } } });
+						Assert.Equal("news SYSTEM: hello", caller.StandardOutput.ReadLine());
 					}
-				});
-				caller.SetApartmentState(ApartmentState.STA);
-				caller.Start();
-				Assert.True(caller.Join(20000));
-				Assert.Equal("ACC1", spec);
-				Assert.Equal("SYSTEM: hello", news);
+					finally
+					{
+						if (!caller.HasExited) caller.Kill();
+					}
+				}
 			}
 		}
 	}
