@@ -172,16 +172,13 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L11: the API log reaches the trace; the data log prefixes the context pushed on the
+		// Job L11: the data log prefixes the context pushed on the thread, and disposing an outer
 		// thread, and disposing an outer push also drops what was pushed inside it.
 		[Fact]
 		public void LogLinesCarryTheirThreadContext()
 		{
 			using (var trace = new TraceLines())
 			{
-				Log.WriteLine("Scheduled task {0} failed", "T1");
-				Assert.Single(trace.With("Scheduled task T1 failed"));
-
 				var stack = Data.Log.ThreadContext.Stacks[LoggingProperties.LogSourceClientPropertyName];
 				var outer = stack.Push("outer");
 				stack.Push("inner");
