@@ -173,7 +173,7 @@ namespace TORLAFEN.API.Tests
 		}
 
 		// Job L11: the data log prefixes the context pushed on the thread, and disposing an outer
-		// thread, and disposing an outer push also drops what was pushed inside it.
+		// push also drops what was pushed inside it.
 		[Fact]
 		public void LogLinesCarryTheirThreadContext()
 		{
