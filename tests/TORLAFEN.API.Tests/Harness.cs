@@ -191,6 +191,15 @@ namespace TORLAFEN.API.Tests
 			Assert.True(done.Wait(10000), "event");
 		}
 
+		/// <summary>
+		/// The server side closes the order and price streams.
+		/// </summary>
+		public void DropConnection()
+		{
+			lock (_accepted)
+				_accepted.ForEach(s => s.Close());
+		}
+
 		public void Dispose()
 		{
 			Ui.Invoke(() => { Client.Disconnect(); Client.Dispose(); });

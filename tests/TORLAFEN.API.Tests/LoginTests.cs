@@ -57,6 +57,39 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
+		// S1: a refused login raises OnLoginFailed; a session the server closed for good raises
+		// OnDisconnected and OnForciblyDisconnected when its stream drops.
+		[Fact]
+		public void RefusedLoginAndForcedDisconnectAreReported()
+		{
+			using (var server = new LoopbackServer())
+			{
+				var failed = new ManualResetEventSlim();
+				FailReason reason = FailReason.NoError;
+				var client = UiThread.Shared.Invoke(() => new TORLAFENClient());
+				UiThread.Shared.Invoke(() =>
+				{
+					client.OnLoginFailed += r => { reason = r; failed.Set(); };
+					client.AddLayer(typeof(ServerLayer).Assembly);
+					ServerLayer.Current.Send(new ClientResponse { InitializationResponse = new APIData { LoginStatus = FailReason.Locked } });
+					client.Connect("127.0.0.1", server.Port, "trader", "secret", true);
+				});
+				Assert.True(failed.Wait(10000));
+				Assert.Equal(FailReason.Locked, reason);
+				UiThread.Shared.Invoke(() => client.Dispose());
+			}
+			using (var session = new LoggedInClient(Login()))
+			{
+				string message = null;
+				bool? unexpected = null;
+				session.Ui.Invoke(() => session.Client.OnDisconnected += u => unexpected = u);
+				session.Layer.Send(new ClientResponse { Account = new AccountRequest { DisableAutoreconnect = true } });
+				session.Await(done => session.Client.OnForciblyDisconnected += m => { message = m; done(); }, session.DropConnection);
+				Assert.Equal(true, unexpected);
+				Assert.Contains("disconnected", message);
+			}
+		}
+
 		// S3: RequestContracts sends its request down and the answer raises OnContractsChanged.
 		[Fact]
 		public void RequestContractsRaisesOnContractsChanged()
