@@ -35,27 +35,27 @@ namespace TORLAFEN
     }
 
     /// <summary>
-    /// A dictionary whose every operation takes its lock. Reading a missing key gives the default
-    /// value.
+    /// A map whose every operation takes its lock. Reading a missing key gives the default value.
     /// </summary>
-    internal class SafeDictionary<K, V>
+    internal abstract class SafeMap<K, V, TMap> where TMap : IDictionary<K, V>, new()
     {
-        private readonly Dictionary<K, V> _items = new Dictionary<K, V>();
+        protected readonly object Lock = new object();
+        protected TMap Items = new TMap();
 
         public V this[K key]
         {
             get
             {
-                lock (_items)
+                lock (Lock)
                 {
                     V value;
-                    return _items.TryGetValue(key, out value) ? value : default(V);
+                    return Items.TryGetValue(key, out value) ? value : default(V);
                 }
             }
             set
             {
-                lock (_items)
-                    _items[key] = value;
+                lock (Lock)
+                    Items[key] = value;
             }
         }
 
@@ -63,43 +63,67 @@ namespace TORLAFEN
         {
             get
             {
-                lock (_items)
-                    return _items.Count;
+                lock (Lock)
+                    return Items.Count;
             }
         }
 
         /// <summary>
-        /// A copy of the values, taken under the lock.
+        /// A copy of the values (in key order for a sorted map), taken under the lock.
         /// </summary>
         public IEnumerable<V> LockedValues
         {
             get
             {
-                lock (_items)
-                    return new List<V>(_items.Values);
+                lock (Lock)
+                    return new List<V>(Items.Values);
             }
         }
 
+        public void Add(K key, V value)
+        {
+            lock (Lock)
+                Items.Add(key, value);
+        }
+
+        public bool TryGetValue(K key, out V value)
+        {
+            lock (Lock)
+                return Items.TryGetValue(key, out value);
+        }
+
+        public bool ContainsKey(K key)
+        {
+            lock (Lock)
+                return Items.ContainsKey(key);
+        }
+
+        public bool Remove(K key)
+        {
+            lock (Lock)
+                return Items.Remove(key);
+        }
+
+        public void Clear()
+        {
+            lock (Lock)
+                Items.Clear();
+        }
+    }
+
+    /// <summary>
+    /// A dictionary whose every operation takes its lock.
+    /// </summary>
+    internal class SafeDictionary<K, V> : SafeMap<K, V, Dictionary<K, V>>
+    {
         /// <summary>
         /// Calls action with the key's value (default when missing) while holding the lock, so a
         /// read and the write that follows it are one step.
         /// </summary>
         public void Execute(K key, System.Action<V> action)
         {
-            lock (_items)
+            lock (Lock)
                 action(this[key]);
-        }
-
-        public bool ContainsKey(K key)
-        {
-            lock (_items)
-                return _items.ContainsKey(key);
-        }
-
-        public bool Remove(K key)
-        {
-            lock (_items)
-                return _items.Remove(key);
         }
 
         /// <summary>
@@ -107,31 +131,25 @@ namespace TORLAFEN
         /// </summary>
         public V Extract(K key)
         {
-            lock (_items)
+            lock (Lock)
             {
                 V value;
-                if (!_items.TryGetValue(key, out value)) return default(V);
-                _items.Remove(key);
+                if (!Items.TryGetValue(key, out value)) return default(V);
+                Items.Remove(key);
                 return value;
             }
         }
 
         public void RemoveAllIf(System.Predicate<V> match)
         {
-            lock (_items)
+            lock (Lock)
             {
                 var keys = new List<K>();
-                foreach (KeyValuePair<K, V> pair in _items)
+                foreach (KeyValuePair<K, V> pair in Items)
                     if (match(pair.Value)) keys.Add(pair.Key);
                 foreach (K key in keys)
-                    _items.Remove(key);
+                    Items.Remove(key);
             }
-        }
-
-        public void Clear()
-        {
-            lock (_items)
-                _items.Clear();
         }
     }
 
@@ -168,85 +186,19 @@ namespace TORLAFEN
     }
 
     /// <summary>
-    /// A sorted list whose every operation takes its lock. Reading a missing key gives the default
-    /// value.
+    /// A sorted list whose every operation takes its lock.
     /// </summary>
-    internal class SafeSortedList<K, V>
+    internal class SafeSortedList<K, V> : SafeMap<K, V, SortedList<K, V>>
     {
-        private readonly object _lock = new object();
-        private SortedList<K, V> _items = new SortedList<K, V>();
-
-        public V this[K key]
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    V value;
-                    return _items.TryGetValue(key, out value) ? value : default(V);
-                }
-            }
-            set
-            {
-                lock (_lock)
-                    _items[key] = value;
-            }
-        }
-
-        public int Count
-        {
-            get
-            {
-                lock (_lock)
-                    return _items.Count;
-            }
-        }
-
-        /// <summary>
-        /// A copy of the values in key order, taken under the lock.
-        /// </summary>
-        public IEnumerable<V> LockedValues
-        {
-            get
-            {
-                lock (_lock)
-                    return new List<V>(_items.Values);
-            }
-        }
-
-        public void Add(K key, V value)
-        {
-            lock (_lock)
-                _items.Add(key, value);
-        }
-
-        public bool TryGetValue(K key, out V value)
-        {
-            lock (_lock)
-                return _items.TryGetValue(key, out value);
-        }
-
-        public bool Remove(K key)
-        {
-            lock (_lock)
-                return _items.Remove(key);
-        }
-
-        public void Clear()
-        {
-            lock (_lock)
-                _items.Clear();
-        }
-
         /// <summary>
         /// Empties the list and returns what it held.
         /// </summary>
         public SortedList<K, V> ClearDictionary()
         {
-            lock (_lock)
+            lock (Lock)
             {
-                SortedList<K, V> items = _items;
-                _items = new SortedList<K, V>();
+                SortedList<K, V> items = Items;
+                Items = new SortedList<K, V>();
                 return items;
             }
         }
