@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -140,22 +141,67 @@ namespace TORLAFEN.API.Tests
 	}
 
 	/// <summary>
+	/// The server's sockets: every connection to the order or the price port, in arrival order.
+	/// </summary>
+	public sealed class Peers : IDisposable
+	{
+		public readonly LoopbackServer Server = new LoopbackServer();
+		public readonly BlockingCollection<Socket> Orders = new BlockingCollection<Socket>(), Prices = new BlockingCollection<Socket>();
+		private readonly List<Socket> _taken = new List<Socket>();
+
+		public Peers()
+		{
+			Accept(Server.Orders, Orders);
+			Accept(Server.Prices, Prices);
+		}
+
+		private static void Accept(TcpListener listener, BlockingCollection<Socket> into)
+		{
+			listener.BeginAcceptSocket(ar =>
+			{
+				try { into.Add(listener.EndAcceptSocket(ar)); Accept(listener, into); }
+				catch (Exception) { }
+			}, null);
+		}
+
+		public Socket Take(BlockingCollection<Socket> from)
+		{
+			Socket socket;
+			Assert.True(from.TryTake(out socket, 10000), "connection");
+			_taken.Add(socket);
+			return socket;
+		}
+
+		/// <summary>
+		/// The server side closes every stream it has accepted and not handed out.
+		/// </summary>
+		public void Drop()
+		{
+			foreach (var socket in Orders.Concat(Prices))
+				socket.Close();
+		}
+
+		public void Dispose()
+		{
+			Server.Dispose();
+			_taken.Concat(Orders).Concat(Prices).ToList().ForEach(s => s.Close());
+		}
+	}
+
+	/// <summary>
 	/// A client logged in through ServerLayer: Connect reaches the loopback server, which stays
 	/// silent, and the layer sends up the login snapshot.
 	/// </summary>
 	public sealed class LoggedInClient : IDisposable
 	{
 		public readonly UiThread Ui = UiThread.Shared;
-		public readonly LoopbackServer Server = new LoopbackServer();
+		public readonly Peers Peers = new Peers();
 		public readonly TORLAFENClient Client;
 		public ServerLayer Layer { get; private set; }
-		private readonly List<Socket> _accepted = new List<Socket>();
 		public readonly List<Exception> Errors = new List<Exception>();
 
 		public LoggedInClient(APIData login)
 		{
-			Server.Orders.BeginAcceptSocket(Accept, Server.Orders);
-			Server.Prices.BeginAcceptSocket(Accept, Server.Prices);
 			Client = Ui.Invoke(() => new TORLAFENClient());
 			var loggedIn = new ManualResetEventSlim();
 			Ui.Invoke(() =>
@@ -165,19 +211,9 @@ namespace TORLAFEN.API.Tests
 				Client.AddLayer(typeof(ServerLayer).Assembly);
 				Layer = ServerLayer.Current;
 				Layer.Send(new ClientResponse { InitializationResponse = login });
-				Client.Connect("127.0.0.1", Server.Port, "trader", "secret", false);
+				Client.Connect("127.0.0.1", Peers.Server.Port, "trader", "secret", false);
 			});
 			Assert.True(loggedIn.Wait(10000), "login " + string.Join("; ", Errors));
-		}
-
-		private void Accept(IAsyncResult ar)
-		{
-			try
-			{
-				lock (_accepted)
-					_accepted.Add(((TcpListener)ar.AsyncState).EndAcceptSocket(ar));
-			}
-			catch (ObjectDisposedException) { }
 		}
 
 		/// <summary>
@@ -191,21 +227,10 @@ namespace TORLAFEN.API.Tests
 			Assert.True(done.Wait(10000), "event");
 		}
 
-		/// <summary>
-		/// The server side closes the order and price streams.
-		/// </summary>
-		public void DropConnection()
-		{
-			lock (_accepted)
-				_accepted.ForEach(s => s.Close());
-		}
-
 		public void Dispose()
 		{
 			Ui.Invoke(() => { Client.Disconnect(); Client.Dispose(); });
-			Server.Dispose();
-			lock (_accepted)
-				_accepted.ForEach(s => s.Close());
+			Peers.Dispose();
 		}
 	}
 }

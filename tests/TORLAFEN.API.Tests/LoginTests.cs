@@ -84,7 +84,7 @@ namespace TORLAFEN.API.Tests
 				bool? unexpected = null;
 				session.Ui.Invoke(() => session.Client.OnDisconnected += u => unexpected = u);
 				session.Layer.Send(new ClientResponse { Account = new AccountRequest { DisableAutoreconnect = true } });
-				session.Await(done => session.Client.OnForciblyDisconnected += m => { message = m; done(); }, session.DropConnection);
+				session.Await(done => session.Client.OnForciblyDisconnected += m => { message = m; done(); }, session.Peers.Drop);
 				Assert.Equal(true, unexpected);
 				Assert.Contains("disconnected", message);
 			}

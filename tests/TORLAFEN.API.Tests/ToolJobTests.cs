@@ -39,45 +39,6 @@ namespace TORLAFEN.API.Tests
 		protected override void Dispose(bool disposing) { Trace.Listeners.Remove(this); base.Dispose(disposing); }
 	}
 
-	/// <summary>
-	/// The server's sockets: every connection to the order or the price port, in arrival order.
-	/// </summary>
-	internal sealed class Peers : IDisposable
-	{
-		public readonly LoopbackServer Server = new LoopbackServer();
-		public readonly BlockingCollection<Socket> Orders = new BlockingCollection<Socket>(), Prices = new BlockingCollection<Socket>();
-		private readonly List<Socket> _taken = new List<Socket>();
-
-		public Peers()
-		{
-			Accept(Server.Orders, Orders);
-			Accept(Server.Prices, Prices);
-		}
-
-		private static void Accept(TcpListener listener, BlockingCollection<Socket> into)
-		{
-			listener.BeginAcceptSocket(ar =>
-			{
-				try { into.Add(listener.EndAcceptSocket(ar)); Accept(listener, into); }
-				catch (Exception) { }
-			}, null);
-		}
-
-		public Socket Take(BlockingCollection<Socket> from)
-		{
-			Socket socket;
-			Assert.True(from.TryTake(out socket, 10000), "connection");
-			_taken.Add(socket);
-			return socket;
-		}
-
-		public void Dispose()
-		{
-			Server.Dispose();
-			_taken.Concat(Orders).Concat(Prices).ToList().ForEach(s => s.Close());
-		}
-	}
-
 	public class ToolJobTests
 	{
 		private static readonly UiThread Ui = UiThread.Shared;

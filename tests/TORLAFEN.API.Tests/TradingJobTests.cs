@@ -345,7 +345,7 @@ namespace TORLAFEN.API.Tests
 				session.Await(done => client.OnLoginComplete += () => done(), () =>
 				{
 					session.Layer.Send(new ClientResponse { InitializationResponse = login });
-					client.Connect("127.0.0.1", session.Server.Port, "trader", "secret", false);
+					client.Connect("127.0.0.1", session.Peers.Server.Port, "trader", "secret", false);
 				});
 
 				var option = client.Contracts.GetContract(81);
