@@ -29,6 +29,10 @@ namespace TORLAFEN.API
         private readonly Core _core;
         private readonly Timer _timer;
         private RemoteHostT<TORLAFENClient> _remoteHost;
+        /// <summary>
+        /// One per process: the hasher computes the module hash once and keeps it.
+        /// </summary>
+        private static readonly Lazy<ProcessHasher> Hasher = new Lazy<ProcessHasher>(() => new ProcessHasher(Process.GetCurrentProcess()));
 
         public TORLAFENClient()
         {
@@ -100,7 +104,7 @@ namespace TORLAFEN.API
         {
             var features = new ConnectionFeatures.Builder().SetAutoReconnect(autoReconnect).Build();
             _core.Connect(new ServerInfo(server, port), new NetworkCredential(login, password), features,
-                new ProcessHasher(Process.GetCurrentProcess()).Certificate);
+                Hasher.Value.Certificate);
             _timer.Start();
         }
 
