@@ -92,6 +92,9 @@ namespace TORLAFEN.API.Tests
 						Assert.InRange(american.CalculatePrice(100, t, 0.05, 0, 0.2), european - 1e-6, european + 0.5);
 						Assert.Equal(contract.Put ? 50 : 100, american.CalculatePrice(contract.Put ? 50 : 200, t, 0.05, 0, 0.2), 4);
 					}
+					// Barone-Adesi and Whaley (1987) at f = 105, computed by hand with the critical price
+					// solved by bisection: call 10.5410 (trigger 140.117), put 5.7006 (trigger 71.369).
+					Assert.Equal(contract.Put ? 5.7006 : 10.5410, new BaroneAdesiWhaley(contract).CalculatePrice(105, t, 0.05, 0, 0.2), 3);
 				}
 				// Bachelier round trip, near the money and out in the wing (f = 100.5 for the put).
 				foreach (var f in new[] { 100.05, 100.5 })

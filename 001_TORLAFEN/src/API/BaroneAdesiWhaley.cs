@@ -141,7 +141,6 @@ namespace TORLAFEN.API
 
             int z = 0;
             double q = triggerN;
-            double u = 1.0;
             double y = 0;
             double j = 1.0;
             if (Double.IsNaN(trigger))
@@ -159,7 +158,7 @@ namespace TORLAFEN.API
                         double j1, j3;
 
                         j1 = -Math.Exp((b - r) * t) * CumulativeNormalDistribution(-y) * (1 - 1 / g) -
-                             (1 + Math.Exp((b - r) * t) * NormalDensity(-y) / v * sqrtT) / g;
+                             (1 + Math.Exp((b - r) * t) * NormalDensity(-y) / (v * sqrtT)) / g;
                         j3 = european - (1 - Math.Exp((b - r) * t) * CumulativeNormalDistribution(-y)) * q / g;
                         j = Math.Abs(x - q - j3);
                         if (j < Accuracy)
@@ -171,17 +170,16 @@ namespace TORLAFEN.API
                         double j1, j3;
 
                         j1 = Math.Exp((b - r) * t) * CumulativeNormalDistribution(y) * (1 - 1 / g) +
-                             (1 - Math.Exp((b - r) * t) * NormalDensity(y) / v * sqrtT) / g;
+                             (1 - Math.Exp((b - r) * t) * NormalDensity(y) / (v * sqrtT)) / g;
                         j3 = european + (1 - Math.Exp((b - r) * t) * CumulativeNormalDistribution(y)) * q / g;
                         j = Math.Abs(q - x - j3);
                         if (j < Accuracy)
                             break;
-                        q = (x - j3 - j1 * q) / (1 - j1);
+                        q = (x + j3 - j1 * q) / (1 - j1);
                     }
                 }
-                // u is never changed from 1.0, so this always returns the seed triggerN rather
-                // than the iterated q.
-                trigger = Math.Abs(u) > Accuracy ? triggerN : q;
+                // The seed triggerN stands where the iteration did not converge.
+                trigger = Math.Abs(j) > Accuracy ? triggerN : q;
             }
             // At or beyond the trigger, the option is priced as immediate exercise.
             if (IsPut && f <= trigger)
@@ -189,7 +187,7 @@ namespace TORLAFEN.API
             if (!IsPut && f >= trigger)
                 return f - x;
             y = (Math.Log(trigger / x) + (b + v * v * 0.5) * t) / (v * sqrtT);
-            double A = (1 - Math.Exp(-(b - r) * t) * CumulativeNormalDistribution(y * (IsPut ? -1 : 1))) *
+            double A = (1 - Math.Exp((b - r) * t) * CumulativeNormalDistribution(y * (IsPut ? -1 : 1))) *
                        (trigger / g) * (IsPut ? -1 : 1);
             // The European value plus the early-exercise premium A * (f / trigger)^g.
             return _european.CalculatePrice(f, t, r, b, v) + A * Math.Pow(f / trigger, g);
