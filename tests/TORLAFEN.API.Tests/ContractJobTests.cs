@@ -168,6 +168,10 @@ namespace TORLAFEN.API.Tests
 				Assert.Equal(ruleRequest, changedRequest);
 				Assert.True(changed.IsUserDefined);
 				Assert.Equal(SplicingRulePriceAdjustment.BackAdjustment, es.ContinuousContractRule.Adjustment);
+				// A null rule makes no round trip: its event comes back with the new request ID.
+				session.Await(done => client.OnContinuousContractRuleChanged += (id, r) => done(), () => ruleRequest = client.SubmitContinuousContractRule(null));
+				Assert.Equal(ruleRequest, changedRequest);
+				Assert.Null(changed);
 
 				var at = client.Contracts["@ES"];
 				Price price = null;
@@ -176,6 +180,15 @@ namespace TORLAFEN.API.Tests
 				Assert.Equal(6002.5, at.CurrentPrice.LastPrice);
 				Assert.Equal(1, session.Layer.Requests.Count(r => r.Price?.ContractID == 71 && r.Price.Subscribe == SubscribeType.start));
 				Assert.Equal(1, client.Contracts.GetContract(71).PriceSubscriptionCounter);
+
+				// The front month's book reaches the @ contract shifted by the offset.
+				session.Await(done => client.OnDOMChanged += c => { if (c == at) done(); }, () =>
+				{
+					client.SubscribeDOM(at);
+					session.Layer.Send(new ClientResponse { Price = new PriceResponse { DOM = new Data.DOM { ContractID = 71, Bids = new List<PriceLevel> { new PriceLevel { Price = 5999.75f, Size = 3 } } } } });
+				});
+				Assert.Equal(6002.25f, at.DOM.BidLevels[0]);
+				Assert.Empty(session.Errors);
 			}
 		}
 

@@ -2592,7 +2592,7 @@ namespace TORLAFEN.API
                 // price-matching tolerance in the DOM update.
                 contract.DOM.Update(response, contract.TickSize/4);
                 if (parentDomContinuous != null)
-                    parentDomContinuous.DOM.Update(response, parentDomContinuous.BaseContract.FinalOffset);
+                    parentDomContinuous.DOM.Update(response, parentDomContinuous.BaseContract.FinalOffset, contract.TickSize/4);
             }
             _client.FireOnDOMChanged(contract);
             if (parentDomContinuous != null)
@@ -3698,6 +3698,11 @@ namespace TORLAFEN.API
         private void ProcessContinuousContractRuleUpdate(UpdateContinuousContractRuleResponse response)
         {
             var rule = response.Rule;
+            if (rule == null)
+            {
+                _client.FireOnContinuousContractRuleChanged(response.RequestID, null);
+                return;
+            }
             var baseContract = BaseContracts[rule.ID];
             if (baseContract == null)
             {
