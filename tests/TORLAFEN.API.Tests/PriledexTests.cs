@@ -73,13 +73,17 @@ namespace TORLAFEN.API.Tests
 				var contractData = new List<string>();
 				Func<string> state = () => string.Join("|", events.Concat(contractData)) + " req " + string.Join(",", ServerLayer.Current.Requests.Select(r => r.Contracts?.BaseContractID + "/" + r.Price?.Type));
 				PRILEDEXClass adapter = null;
-				ui.Invoke(() =>
+				Action connect = () =>
 				{
-					adapter = new PRILEDEXClass();
 					adapter.torlafenClient1 = new TORLAFENClient();
 					adapter.torlafenClient1.AddLayer(typeof(ServerLayer).Assembly);
 					ServerLayer.Current.Answer = Serve;
 					ServerLayer.Current.Send(new ClientResponse { InitializationResponse = Login() });
+					Assert.Equal(1, adapter.TORLAFENConnect("127.0.0.1", server.Port, "trader", "secret"));
+				};
+				ui.Invoke(() =>
+				{
+					adapter = new PRILEDEXClass();
 					adapter.OnLoginComplete += () => events.Add("login");
 					adapter.OnContractData += (symbol, b, d, e, exchange, s) => contractData.Add(symbol);
 					adapter.OnFutureContractData += (symbol, b, d, e, exchange, s, tick, size) => events.Add("future " + symbol + " " + exchange);
@@ -89,7 +93,7 @@ namespace TORLAFEN.API.Tests
 					adapter.OnTicksReceived += (symbol, times, prices, sizes, start, end, id) => events.Add("ticks " + symbol + " " + string.Join(",", prices) + " " + string.Join(",", sizes));
 					adapter.OnMinutesReceived += (symbol, times, o, h, l, c, v, start, end, id) => events.Add("minutes " + symbol + " " + c[0] + " " + v[0]);
 					adapter.OnDaysReceived += (symbol, times, o, h, l, c, v, start, end, id) => events.Add("days " + symbol + " " + h[0]);
-					Assert.Equal(1, adapter.TORLAFENConnect("127.0.0.1", server.Port, "trader", "secret"));
+					connect();
 				});
 				Wait(() => contractData.Count == 3, state);
 				Assert.Equal(1, ui.Invoke(() => adapter.RequestOptionSymbolList("O")));
@@ -121,6 +125,13 @@ namespace TORLAFEN.API.Tests
 				ui.Invoke(() =>
 				{
 					Assert.Equal(1, adapter.TORLAFENUnsubscribe("ESZ26"));
+					Assert.Equal(1, adapter.TORLAFENDisconnect());
+				});
+				// Logging in again with the same adapter lists the contracts again through the new client.
+				ui.Invoke(connect);
+				Wait(() => events.Count(e => e == "future ESZ26 CME") == 4 && events.Count(e => e == "forex EUR/USD") == 2, state);
+				ui.Invoke(() =>
+				{
 					Assert.Equal(1, adapter.TORLAFENDisconnect());
 					Assert.Equal(1, adapter.OnDestroy());
 				});

@@ -18,7 +18,7 @@ namespace TORLAFEN.API
 {
     /// <summary>
     /// The client: connects to the trading server, holds what the login loaded and raises the
-    /// events of the engine. The first client created is Global.
+    /// events of the engine. Global is the first client created, then the one that last connected.
     /// </summary>
     public class TORLAFENClient : MarshalByRefObject, IDisposable
     {
@@ -102,6 +102,7 @@ namespace TORLAFEN.API
         /// </summary>
         public void Connect(string server, int port, string login, string password, bool autoReconnect)
         {
+            Global = this;
             var features = new ConnectionFeatures.Builder().SetAutoReconnect(autoReconnect).Build();
             _core.Connect(new ServerInfo(server, port), new NetworkCredential(login, password), features,
                 Hasher.Value.Certificate);
