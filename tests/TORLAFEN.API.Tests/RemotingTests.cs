@@ -18,24 +18,26 @@ namespace TORLAFEN.API.Tests
 				Assert.True(session.Ui.Invoke(() => session.Client.StartRemoteHost(name)));
 				string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RemoteCaller.exe");
 				bool mono = Type.GetType("Mono.Runtime") != null;
-				var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + name + " 10")
+				Func<string, Process> start = portName => Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + portName + " 10")
 				{
 					UseShellExecute = false,
 					RedirectStandardOutput = true,
-				};
-				using (var caller = Process.Start(info))
+				});
+				// Nobody hosts this name: ConnectRemote gives null and the process still ends cleanly.
+				using (var caller = start(name + "-none"))
 				{
-					try
-					{
-						Assert.Equal("spec ACC1", caller.StandardOutput.ReadLine());
-						Assert.Equal("subscribed", caller.StandardOutput.ReadLine());
-						session.Layer.Send(new ClientResponse { Message = new MessageRequest { NewsMessage = new Data.NewsMessage { ChannelID = -1, Message = "hello" } } });
-						Assert.Equal("news SYSTEM: hello", caller.StandardOutput.ReadLine());
-					}
-					finally
-					{
-						if (!caller.HasExited) caller.Kill();
-					}
+					Assert.Equal("none", caller.StandardOutput.ReadLine());
+					Assert.True(caller.WaitForExit(20000), "caller ends");
+					Assert.Equal(0, caller.ExitCode);
+				}
+				using (var caller = start(name))
+				{
+					Assert.Equal("spec ACC1", caller.StandardOutput.ReadLine());
+					Assert.Equal("subscribed", caller.StandardOutput.ReadLine());
+					session.Layer.Send(new ClientResponse { Message = new MessageRequest { NewsMessage = new Data.NewsMessage { ChannelID = -1, Message = "hello" } } });
+					Assert.Equal("news SYSTEM: hello", caller.StandardOutput.ReadLine());
+					Assert.True(caller.WaitForExit(20000), "caller ends");
+					Assert.Equal(0, caller.ExitCode);
 				}
 			}
 		}

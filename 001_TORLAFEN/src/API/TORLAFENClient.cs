@@ -29,6 +29,7 @@ namespace TORLAFEN.API
         private readonly Core _core;
         private readonly Timer _timer;
         private RemoteHostT<TORLAFENClient> _remoteHost;
+        private static RemoteHostT<TORLAFENClient> _remoteConnection;
         /// <summary>
         /// One per process: the hasher computes the module hash once and keeps it.
         /// </summary>
@@ -153,8 +154,9 @@ namespace TORLAFEN.API
         /// </summary>
         public static TORLAFENClient ConnectRemote(string portName)
         {
-            var host = new RemoteHostT<TORLAFENClient>(portName + "." + Process.GetCurrentProcess().Id);
-            return host.Connect(portName) ? host.HostObject : null;
+            _remoteConnection = new RemoteHostT<TORLAFENClient>(portName + "." + Process.GetCurrentProcess().Id);
+            GC.SuppressFinalize(_remoteConnection);
+            return _remoteConnection.Connect(portName) ? _remoteConnection.HostObject : null;
         }
 
         internal bool InRemoting => _remoteHost != null && _remoteHost.InRemoting;
