@@ -72,7 +72,6 @@ namespace TORLAFEN.API
         public Strategies.ServerStrategyManager ServerStrategyManager => _core.ServerStrategyManager;
         public ThreadingPolicy ThreadingPolicy { get; private set; }
         public bool TrackUnhandledExceptions { get; set; }
-        public bool IsConnected => _core.CompleteConnected;
 
         public OptionsPLCalculationMode OptionsPLCalculationMode
         {
