@@ -25,7 +25,6 @@ namespace TORLAFEN.API
 
         public LazyValue(MyFunc<T> calculate, Action check)
         {
-            if (calculate == null) throw new ArgumentNullException(nameof(calculate));
             _calculate = calculate;
             _check = check;
         }

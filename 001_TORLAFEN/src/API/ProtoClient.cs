@@ -50,7 +50,6 @@ namespace TORLAFEN.CommLib
 
         public ProtoClient(Socket socket)
         {
-            if (socket == null) throw new ArgumentNullException(nameof(socket));
             _socket = socket;
             _socket.NoDelay = true;
             _stream = new NetworkStream(socket, false);

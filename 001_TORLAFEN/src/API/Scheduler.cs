@@ -16,7 +16,6 @@ namespace TORLAFEN.API
 
         protected ScheduledTask(string name, TimeSpan interval, MyFunc<bool> action)
         {
-            if (action == null) throw new ArgumentNullException(nameof(action));
             Name = name;
             Interval = interval;
             _action = action;
@@ -63,7 +62,6 @@ namespace TORLAFEN.API
 
         public void Add(ScheduledTask task)
         {
-            if (task == null) throw new ArgumentNullException(nameof(task));
             lock (_tasks)
             {
                 _tasks.Add(task);

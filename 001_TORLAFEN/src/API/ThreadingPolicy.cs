@@ -22,7 +22,6 @@ namespace TORLAFEN.API
 
         public ThreadingPolicy(SynchronizationContext context)
         {
-            if (context == null) throw new ArgumentNullException(nameof(context));
             Context = context;
         }
 
@@ -33,17 +32,7 @@ namespace TORLAFEN.API
         /// </summary>
         public virtual void Post(Action action)
         {
-            if (action == null) throw new ArgumentNullException(nameof(action));
             Context.Post(state => ((Action)state)(), action);
-        }
-
-        /// <summary>
-        /// Runs action on the policy's thread and waits for it.
-        /// </summary>
-        public virtual void Send(Action action)
-        {
-            if (action == null) throw new ArgumentNullException(nameof(action));
-            Context.Send(state => ((Action)state)(), action);
         }
 
         private static SynchronizationContext CreateContext()
