@@ -23,12 +23,9 @@ namespace TORLAFEN.CommLib
         private readonly double _maxValue;
         private double _value;
 
-        /// <exception cref="ArgumentException">The range is empty.</exception>
         /// <exception cref="ArgumentOutOfRangeException">The value lies outside the range.</exception>
         public PriceIntern(int priceFormat, int priceMultiplier, double tickSize, double value, double minValue, double maxValue)
         {
-            if (minValue > maxValue)
-                throw new ArgumentException(string.Format("Minimum {0} is above maximum {1}", minValue, maxValue));
             _priceFormat = priceFormat;
             _priceMultiplier = priceMultiplier;
             _tickSize = tickSize;
@@ -36,16 +33,6 @@ namespace TORLAFEN.CommLib
             _maxValue = maxValue;
             Value = value;
         }
-
-        public int PriceFormat { get { return _priceFormat; } }
-
-        public int PriceMultiplier { get { return _priceMultiplier; } }
-
-        public double TickSize { get { return _tickSize; } }
-
-        public double MinValue { get { return _minValue; } }
-
-        public double MaxValue { get { return _maxValue; } }
 
         /// <summary>
         /// The price.
@@ -89,16 +76,10 @@ namespace TORLAFEN.CommLib
         /// </summary>
         public string getPriceMask()
         {
-            return getPriceMask(CultureInfo.CurrentCulture);
-        }
-
-        public string getPriceMask(CultureInfo culture)
-        {
-            culture = culture ?? CultureInfo.CurrentCulture;
             if (_priceFormat >= 0)
             {
                 var decimals = Decimals;
-                return decimals > 0 ? "0" + culture.NumberFormat.NumberDecimalSeparator + new string('0', decimals) : "0";
+                return decimals > 0 ? "0" + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + new string('0', decimals) : "0";
             }
             return "0" + FractionSeparator + new string('0', FractionDigits + (HasSubFraction ? 1 : 0));
         }
