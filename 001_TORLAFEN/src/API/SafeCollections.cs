@@ -92,12 +92,6 @@ namespace TORLAFEN
                 return Items.TryGetValue(key, out value);
         }
 
-        public bool ContainsKey(K key)
-        {
-            lock (Lock)
-                return Items.ContainsKey(key);
-        }
-
         public bool Remove(K key)
         {
             lock (Lock)
@@ -159,15 +153,6 @@ namespace TORLAFEN
     internal class SafeQue<T> where T : class
     {
         private readonly Queue<T> _items = new Queue<T>();
-
-        public int Count
-        {
-            get
-            {
-                lock (_items)
-                    return _items.Count;
-            }
-        }
 
         public void Enqueue(T item)
         {
