@@ -16,7 +16,6 @@ namespace DALLANIX.FuturesPairer
         where TRepository : DataRepository
     {
         protected readonly TRepository DataRepository;
-        private readonly TransactionSource Source;
         private readonly Logger Log;
         private readonly TAlgorithm Algorithm = new TAlgorithm();
         private readonly TDispatcher Dispatcher = new TDispatcher();
@@ -24,28 +23,9 @@ namespace DALLANIX.FuturesPairer
 
         public Pairer(TransactionSource transactionSource, TRepository dataRepository, Logger logger)
         {
-            Source = transactionSource;
             DataRepository = dataRepository;
             Log = logger;
             Algorithm.SetLogger(logger);
-        }
-
-        /// <summary>
-        /// Pulls batches from the transaction source until it ends, reporting each outcome back.
-        /// </summary>
-        public void Run()
-        {
-            foreach (var batch in Source.GetTransactions())
-            {
-                bool successful = true;
-                try { Process(batch); }
-                catch (Exception ex)
-                {
-                    Log.Error(ex);
-                    successful = false;
-                }
-                Source.Complete(batch, successful);
-            }
         }
 
         public void Process(TransactionBatch transactionBatch)

@@ -15,14 +15,12 @@ namespace DALLANIX.FuturesPairer
         {
             Id = id;
             AccountId = accountId;
-            OrderId = orderId;
             ExecutionDateTime = executionDateTime;
             ContractId = contractId;
             Quantity = quantity;
             Price = price;
             BusinessDay = businessDay;
             ContractSize = contractSize;
-            CurrencyId = currencyId;
             PositionKey = new PositionKey(accountId, contractId, businessDay);
         }
 
@@ -36,14 +34,12 @@ namespace DALLANIX.FuturesPairer
 
         public int Id { get; private set; }
         public int AccountId { get; private set; }
-        public int OrderId { get; private set; }
         public DateTime ExecutionDateTime { get; private set; }
         public int ContractId { get; private set; }
         public long Quantity { get; private set; }
         public decimal Price { get; private set; }
         public DateTime BusinessDay { get; private set; }
         public decimal ContractSize { get; private set; }
-        public int CurrencyId { get; private set; }
         public bool IsBust { get; private set; }
         public PositionKey PositionKey { get; private set; }
 
