@@ -153,7 +153,7 @@ namespace TORLAFEN.API.Tests
 				session.Await(done => client.OnHistogramReceived += (s, h) => { received = h; done(); }, () => client.SubscribeHistogram(es));
 				Assert.Same(es.Histogram, received);
 				Assert.Equal(new[] { 100, 100.25 }, received.Prices);
-				Assert.Equal(12, received.GetVolume(100.25));
+				Assert.Equal(new[] { 30, 12 }, received.Volumes);
 
 				var subscriptionID = PriceRequests(session, 71)[0].SubscriptionID;
 				session.Await(done => client.OnHistogramReceived += (s, h) => done(), () => session.Layer.Send(new ClientResponse { Price = new PriceResponse { SubscriptionID = subscriptionID,

@@ -38,11 +38,6 @@ namespace TORLAFEN.API
 		/// <summary>Time of the data; a histogram with another time replaces this one.</summary>
 		public DateTime Timestamp { get; private set; }
 
-		public int Count
-		{
-			get { lock (_levels) return _levels.Count; }
-		}
-
 		/// <summary>The price levels in ascending order.</summary>
 		public double[] Prices
 		{
@@ -53,14 +48,6 @@ namespace TORLAFEN.API
 		public int[] Volumes
 		{
 			get { lock (_levels) return new List<int>(_levels.Values).ToArray(); }
-		}
-
-		/// <summary>The volume at a price, or 0 when nothing traded there.</summary>
-		public int GetVolume(double price)
-		{
-			int volume;
-			lock (_levels)
-				return _levels.TryGetValue(RoundPrice(price), out volume) ? volume : 0;
 		}
 
 		/// <summary>
