@@ -104,8 +104,6 @@ namespace TORLAFEN.Data
 		public DateTime	Date;
 		[Tag(3)]
 		public long		Volume;
-		[Tag(4)]
-		public int		TradeCount;
 	}
 
 	/// <summary>

@@ -33,8 +33,6 @@ namespace TORLAFEN.Data
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	public class OsmOrderLink
 	{
-		[Tag(1)]
-		public int RootOrderID;
 		[Tag(2)]
 		public int ChildOrderID;
 	}

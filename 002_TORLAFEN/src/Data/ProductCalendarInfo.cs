@@ -54,7 +54,7 @@ namespace TORLAFEN.Data
 	}
 
 	/// <summary>
-	/// Symbols a data or execution provider uses for contracts.
+	/// The contracts a data or execution provider has symbols for.
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	public class ProviderContractMapping
@@ -62,14 +62,8 @@ namespace TORLAFEN.Data
 		[Tag(1)]
 		public int ProviderID;
 
-		/// <summary>
-		/// Contract IDs; ProviderSymbols holds the symbol of each at the same index.
-		/// </summary>
 		[Tag(2)]
 		public List<int> ContractIDs;
-
-		[Tag(3)]
-		public List<string> ProviderSymbols;
 	}
 
 	/// <summary>

@@ -58,12 +58,6 @@ namespace TORLAFEN.Data
 	{
 		[Tag(1)]
 		public int		CommandID;
-		[Tag(2)]
-		public ClientKey	Sender;
-		[Tag(3)]
-		public string	Host;
-		[Tag(4)]
-		public string	ApplicationName;
 	}
 
 	/// <summary>
