@@ -78,7 +78,7 @@ namespace TORLAFEN.API
             return CompareTo((RiskLimitEntity)obj) == 0;
         }
 
-        public override int GetHashCode() => HashCode.Combine(HashCode.Combine(ProviderID, AccountID, AccountType, ContractID, ContractKind, ExchangeID, Override, TraderCategoryID), Underlying ?? "");
+        public override int GetHashCode() => HashCode.Generate(true, ProviderID, AccountID, AccountType, ContractID, ContractKind, ExchangeID, Override, TraderCategoryID, Underlying);
 
         internal bool IsFit(Account account)
         {
