@@ -105,8 +105,8 @@ namespace TORLAFEN.API
             // serves both option types.
             int isputmod = isput ? -1 : 1;
             double l = -Math.Log(0.15);
-            // u is -ln(DBL_MIN), the smallest normal double, as in Jaeckel; Double.Epsilon (the
-            // smallest denormal) skews the wing fits by about 3%.
+            // u, the far bound of the wing below, is -ln(DBL_MIN) (the smallest normal double), as
+            // in Jaeckel.
             double u = -Math.Log(2.2250738585072014E-308);
             double beta;
             double g = (forward - strike)*isputmod;

@@ -63,8 +63,8 @@ namespace TORLAFEN.API
 		private static DateTime GetExpirationDate(BaseContract baseContract, Data.Contract contract, ContractKind contractKind)
 		{
 			// Returns MaxValue when the kind is EQUITY or the base kind is SPOTFOREX: those never
-			// expire. Futures and their options keep their date (the futures family gave MaxValue
-			// and a 201712 sort key here, so every month read as Z17).
+			// expire. Every other kind, futures and their options included, keeps the contract's
+			// expiration date.
 			if (contractKind == ContractKind.EQUITY || baseContract.ContractKind == ContractKind.SPOTFOREX)
 				return DateTime.MaxValue;
 			return contract.ExpirationDate;
