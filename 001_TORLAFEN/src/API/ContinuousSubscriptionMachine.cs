@@ -135,7 +135,9 @@ namespace TORLAFEN.API
         var key = new PendingKey(subscription.PendingCalendarID, PendingKeyType.Calendar);
         PendingParameters ds;
         if (_pendings.TryGetValue(key, out ds))
-          { if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription); }
+        {
+          if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription);
+        }
         else
           _pendings[key] = new PendingParameters(subscription, isPermanent);
         _core.Client.RequestProductCalendar(baseContract);
@@ -150,7 +152,9 @@ namespace TORLAFEN.API
         var key = new PendingKey(subscription.PendingOffsetsID, PendingKeyType.Offsets);
         PendingParameters ds;
         if (_pendings.TryGetValue(key, out ds))
-          { if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription); }
+        {
+          if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription);
+        }
         else
           _pendings[key] = new PendingParameters(subscription, isPermanent);
         _core.RequestContinuousContractOffsets(contract);
@@ -182,7 +186,9 @@ namespace TORLAFEN.API
           var key = new PendingKey(subscription.PendingContractID, PendingKeyType.Contract);
           PendingParameters ds;
           if (_pendings.TryGetValue(key, out ds))
-            { if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription); }
+          {
+            if (!ds.Subscriptions.Contains(subscription)) ds.Subscriptions.Add(subscription);
+          }
           else
             _pendings[key] = new PendingParameters(subscription, isPermanent);
           // The lookup symbol is the base symbol plus the month-year of the expiration month; its
