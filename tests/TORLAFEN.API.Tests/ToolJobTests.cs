@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Security;
 using System.Security.Cryptography;
 using System.Threading;
 using TORLAFEN.API.OSM.Info;
@@ -207,8 +206,9 @@ namespace TORLAFEN.API.Tests
 
 					var error = Assert.Throws<AggregateException>(() => Ui.Invoke(() => client.SetClientInfo(new ClientInfo { BrandId = 4 })));
 					// CheckPermission stays as written: where the host has no entry assembly (this
-					// test host, a COM host) the refusal comes as a NullReferenceException.
-					Assert.True(error.InnerException is SecurityException || error.InnerException is NullReferenceException, error.InnerException.ToString());
+					// test host, a COM host) the refusal comes as a NullReferenceException from it.
+					Assert.IsType<NullReferenceException>(error.InnerException);
+					Assert.Equal("CheckPermission", error.InnerException.TargetSite.Name);
 				}
 				finally
 				{
