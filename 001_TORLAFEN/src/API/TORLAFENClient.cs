@@ -29,6 +29,10 @@ namespace TORLAFEN.API
         private readonly Core _core;
         private readonly Timer _timer;
         private RemoteHostT<TORLAFENClient> _remoteHost;
+        /// <summary>
+        /// The host of the last ConnectRemote, kept for the session. Its finalizer stays off: at
+        /// exit it would call the proxy, which throws once the runtime shuts down.
+        /// </summary>
         private static RemoteHostT<TORLAFENClient> _remoteConnection;
         /// <summary>
         /// One per process: the hasher computes the module hash once and keeps it.
