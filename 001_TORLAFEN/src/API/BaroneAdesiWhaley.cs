@@ -52,7 +52,7 @@ namespace TORLAFEN.API
             {
                 // Early-exercise premium corrections are added to the European delta and gamma
                 // using the critical price.
-                double vs = (Math.Log(trigger / underlying) +
+                double vs = (Math.Log(trigger / Strike) +
                          0.5 * volatility * volatility * t) / (volatility * Math.Sqrt(t));
                 double a = 2 * interestRate / (volatility * volatility);
                 double vh = 1 - Math.Exp(-interestRate * t);
@@ -62,7 +62,7 @@ namespace TORLAFEN.API
                     double s;
 
                     b = 0.5 * (1 - Math.Sqrt(1 + 4 * a / vh));
-                    s = (1 - (Math.Exp(-interestRate * t) * CumulativeNormalDistribution(-vs))) *
+                    s = -(1 - (Math.Exp(-interestRate * t) * CumulativeNormalDistribution(-vs))) *
                            (trigger / b);
                     quote.Delta += s * b * Math.Pow(underlying, b - 1) / Math.Pow(trigger, b);
                     quote.Gamma += s * b * (b - 1) * Math.Pow(underlying, b - 2) / Math.Pow(trigger, b);
