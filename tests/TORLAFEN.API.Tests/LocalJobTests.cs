@@ -95,14 +95,16 @@ namespace TORLAFEN.API.Tests
 					// Barone-Adesi and Whaley (1987) at f = 105, computed by hand with the critical price
 					// solved by bisection: call 10.5410 (trigger 140.117), put 5.7006 (trigger 71.369).
 					Assert.Equal(contract.Put ? 5.7006 : 10.5410, new BaroneAdesiWhaley(contract).CalculatePrice(105, t, 0.05, 0, 0.2), 3);
-					// Its delta and gamma are the slopes of its own price on the continuation side.
+					// Its delta and gamma are the slopes of its own price on the continuation side. Each call
+					// reads the clock for the time to expiry, so the step of 0.1 keeps that drift out of the
+					// second difference.
 					var baw = new BaroneAdesiWhaley(contract);
 					foreach (var f in new[] { 95.0, 105.0 })
 					{
 						var greeks = baw.CalculatePriceAndGreeks(f, 0.05, 0, 0.2);
-						double up = baw.CalculatePrice(f + 1e-3, t, 0.05, 0, 0.2), at = baw.CalculatePrice(f, t, 0.05, 0, 0.2), down = baw.CalculatePrice(f - 1e-3, t, 0.05, 0, 0.2);
-						Assert.Equal((up - down) / 2e-3, greeks.Delta.Value, 4);
-						Assert.Equal((up - 2 * at + down) / 1e-6, greeks.Gamma.Value * 100, 4);
+						double up = baw.CalculatePrice(f + 0.1, t, 0.05, 0, 0.2), at = baw.CalculatePrice(f, t, 0.05, 0, 0.2), down = baw.CalculatePrice(f - 0.1, t, 0.05, 0, 0.2);
+						Assert.Equal((up - down) / 0.2, greeks.Delta.Value, 4);
+						Assert.Equal((up - 2 * at + down) / 0.01, greeks.Gamma.Value * 100, 4);
 					}
 				}
 				// Bachelier round trip, near the money and out in the wing (f = 100.5 for the put).
