@@ -156,8 +156,6 @@ namespace TORLAFEN.API
 		// clear LasyValue objects
 		internal void Reset()
 		{
-			// _hypoPnL, _currencyHypoPnL, _costBasis, _currencyCostBasis, _marketValue and
-			// _currencyMarketValue are not reset here.
 			_currencyGain.Reset();
 			_currencyInitialMargin.Reset();
 			_currencyMaintenanceMargin.Reset();
@@ -172,6 +170,12 @@ namespace TORLAFEN.API
 			_ote.Reset();
 			_realizedCommissions.Reset();
 			_settlePnL.Reset();
+			_hypoPnL.Reset();
+			_currencyHypoPnL.Reset();
+			_costBasis.Reset();
+			_currencyCostBasis.Reset();
+			_marketValue.Reset();
+			_currencyMarketValue.Reset();
 			_long.Reset();
 			_short.Reset();
 			_net.Reset();
