@@ -269,10 +269,10 @@ namespace TORLAFEN.API
 				if (ContractKind == TORLAFEN.Data.ContractKind.Compound)
 				{
 					// A plain Compound becomes SpreadOption when all legs are options and
-					// SpreadFuture when only some are; with no option legs it stays Compound.
+					// SpreadFuture when none are; with mixed legs it stays Compound.
 					if (Legs.All(leg => leg.Contract.IsOption))
 						ContractKind = TORLAFEN.Data.ContractKind.SpreadOption;
-					else if (Legs.Any(leg => leg.Contract.IsOption))
+					else if (!Legs.Any(leg => leg.Contract.IsOption))
 						ContractKind = TORLAFEN.Data.ContractKind.SpreadFuture;
 				}
 			}
