@@ -74,7 +74,7 @@ namespace TORLAFEN.API
 		{
 			if (contractKind == ContractKind.EQUITY || baseContract.ContractKind == ContractKind.SPOTFOREX)
 			{
-				var key = new ContractSortKey(baseContract.Symbol, 201712, 0);
+				var key = new ContractSortKey(baseContract.Symbol, contract.ExpirationMonth, 0);
 				return key;
 			}
 
