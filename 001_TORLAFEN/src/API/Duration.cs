@@ -52,11 +52,11 @@ namespace TORLAFEN.API
 
             /// <summary>
             /// Only grows: the duration is replaced only if more bars are requested. The
-            /// replacement drops EndDate and uses the open-ended default end.
+            /// replacement keeps the same EndDate.
             /// </summary>
             public override Duration Update(DateTime startDate, int count)
             {
-                return count > Amount ? new AmountDuration(count, IsOpenEnd) : this;
+                return count > Amount ? new AmountDuration(count, EndDate, IsOpenEnd) : this;
             }
 
             public override string ToString()
