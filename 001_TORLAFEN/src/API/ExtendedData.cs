@@ -392,7 +392,16 @@ namespace TORLAFEN.API
 
         public override ExtendedData Clone()
         {
-            return new GtxExtendedData();
+            return new GtxExtendedData
+                   {
+                       MinQty = MinQty,
+                       MaxFloor = MaxFloor,
+                       MatchIncrement = MatchIncrement,
+                       PegScope = PegScope,
+                       TriggerPriceType = TriggerPriceType,
+                       RightHand = RightHand,
+                       AvgPxLimit = AvgPxLimit
+                   };
         }
 
         internal override OrderExtendedData Serialize()
