@@ -252,7 +252,7 @@ namespace TORLAFEN.API
             // ReSharper disable once AccessToModifiedClosure
             int i = 0;
             // Renumbers the levels 0,1,2… in enumeration order, whatever keys they had. For
-            // example a clone of levels {0,3} becomes {0,1}.
+            // example levels that had keys {0,3} become {0,1}.
             _levels = Tools.ToDictionary(levels, l => i++);
         }
 
@@ -261,10 +261,14 @@ namespace TORLAFEN.API
         public int Count => _levels.Count;
 
         /// <summary>
-        /// Clone goes through the renumbering constructor, so a clone of a list with gaps gets new
-        /// keys and can compare unequal to its source.
+        /// Clone keeps each level under its original key.
         /// </summary>
-        public override RiskLimitValue Clone() => new RiskLimitMarginLevels(Tools.Select(_levels.Values, l => l.Clone()));
+        public override RiskLimitValue Clone()
+        {
+            var ret = new RiskLimitMarginLevels();
+            foreach (var kv in _levels) ret._levels[kv.Key] = kv.Value.Clone();
+            return ret;
+        }
 
         /// <summary>
         /// Merges by level key instead of replacing the whole list. A deleted incoming level
@@ -354,16 +358,23 @@ namespace TORLAFEN.API
             // below any Int32, so any list compares as greater than a missing one.
             res = Count.CompareTo(other?.Count);
             if (res != 0) return res;
-            // Walks keys 0..Count-1, so it assumes each list holds contiguous levels from zero; a
-            // list with gaps (for example levels 0 and 2) throws KeyNotFoundException here.
+            // Walks both lists' keys in ascending order, comparing the keys first and then the
+            // levels stored under them.
+            var keys = new List<int>(_levels.Keys);
+            keys.Sort();
+            var otherKeys = other == null ? null : new List<int>(other._levels.Keys);
+            otherKeys?.Sort();
             for (int i = 0; i < Count; i++)
             {
+                res = keys[i].CompareTo(otherKeys?[i]);
+                if (res != 0) return res;
+                int k = keys[i];
                 // ReSharper disable ImpureMethodCallOnReadonlyValueField
-                res = _levels[i].Absolute.CompareTo(other?._levels[i].Absolute);
+                res = _levels[k].Absolute.CompareTo(other?._levels[k].Absolute);
                 if (res != 0) return res;
-                res = _levels[i].PositionLimit.CompareTo(other?._levels[i].PositionLimit);
+                res = _levels[k].PositionLimit.CompareTo(other?._levels[k].PositionLimit);
                 if (res != 0) return res;
-                res = _levels[i].Value.CompareTo(other?._levels[i].Value);
+                res = _levels[k].Value.CompareTo(other?._levels[k].Value);
                 if (res != 0) return res;
                 // ReSharper restore ImpureMethodCallOnReadonlyValueField
             }
