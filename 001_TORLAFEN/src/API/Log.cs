@@ -98,6 +98,7 @@ internal class Log {
             if (sw.Elapsed > TimeSpan.FromHours(1)) {
                 reftime = DateTime.Now;
                 sw.Reset();
+                sw.Start();
             }
             this.Timestamp = reftime + sw.Elapsed;
         }
