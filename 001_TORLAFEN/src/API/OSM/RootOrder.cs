@@ -42,6 +42,12 @@ namespace TORLAFEN.API.OSM
 
       #region Internal
 
+      private RootOrder(RootOrder source)
+      {
+         _algoName = source._algoName;
+         _algoParams = source._algoParams == null ? null : source._algoParams.Clone();
+      }
+
       internal RootOrder(Data.ExtendedData data)
       {
          // The cast throws InvalidCastException when given any other ExtendedData.
@@ -100,8 +106,8 @@ namespace TORLAFEN.API.OSM
       /// </summary>
       public override ExtendedData Clone()
       {
-         // Goes through the public constructor, which checks the name and clones the params.
-         return new RootOrder(_algoName, _algoParams);
+         // Copies the name as it is and clones the params.
+         return new RootOrder(this);
       }
 
       /// <summary>
