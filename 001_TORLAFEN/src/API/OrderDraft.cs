@@ -415,9 +415,9 @@ namespace TORLAFEN.API
 
         public string ToString(string format, IFormatProvider provider)
         {
-            // With a provider, only the format string is passed to string.Format, and this draft
-            // is not supplied as an argument.
-            return (provider == null ? ToString(format) : string.Format(provider, format)); // XCEL-62428
+            // With a provider, the format string is passed to string.Format with this draft
+            // supplied as its argument.
+            return (provider == null ? ToString(format) : string.Format(provider, format, this)); // XCEL-62428
         }
 
         #endregion
