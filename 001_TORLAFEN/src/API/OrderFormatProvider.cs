@@ -49,7 +49,7 @@ namespace TORLAFEN.API
 						// Falls back to the custom compound's contract only when the order has no
 						// contract.
 						Contract c = o.Contract != null || o.CustomCompound == null ? o.Contract : o.CustomCompound.ToContract();
-						res = c.ToString();
+						res = c != null ? c.ToString() : string.Empty;
 						break;
 					case 'E':
 						res = o.Version.GetTypePriceString();
