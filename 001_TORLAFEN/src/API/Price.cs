@@ -39,6 +39,15 @@ namespace TORLAFEN.API
       OpenInterest = price.OpenInterest;
       Settlement = price.Settlement;
       SettlementDateTime = price.SettlementDateTime;
+      PendingSettlement = price.PendingSettlement;
+      PendingSettlementDateTime = price.PendingSettlementDateTime;
+      ImpliedVolatility = price.ImpliedVolatility;
+      Vega = price.Vega;
+      Theta = price.Theta;
+      Gamma = price.Gamma;
+      Delta = price.Delta;
+      Rho = price.Rho;
+      TheoreticalPrice = price.TheoreticalPrice;
       Hidden = price.Hidden;
       PnLOnly = price.PnLOnly;
       // A PnL-only copy keeps its values but exposes no field flags.
