@@ -84,7 +84,7 @@ namespace TORLAFEN.API.Remoting
                     responseStream = _responseStream;
                 }
 
-                if (!string.IsNullOrEmpty(_provider.LockMethod))
+                if (!string.IsNullOrEmpty(_provider.LockMethod) && responseMsg != null)
                 {
                     var mn = responseMsg.Properties["__MethodName"];
                     if (mn != null)
