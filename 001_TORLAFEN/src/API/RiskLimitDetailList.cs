@@ -93,14 +93,16 @@ namespace TORLAFEN.API
         }
 
         /// <summary>
-        /// With no account, only keys that have no account match. With an account, only its
+        /// With no account, only the account-free general limit matches: no account, contract,
+        /// exchange, kind, underlying or account type may be set. With an account, only its
         /// account-wide limit matches: no contract, exchange, kind, underlying or account type may
         /// be set.
         /// </summary>
         internal bool IsFit(Account account)
         {
             if (account == null)
-                return AccountID == null;
+                return AccountID == null && ContractID == null && ExchangeID == null &&
+                       ContractKind == null && string.IsNullOrEmpty(Underlying) && AccountType == null;
             else
             {
                 return account.ID == AccountID &&
@@ -112,12 +114,12 @@ namespace TORLAFEN.API
 
 
         /// <summary>
-        /// Matches only a limit set on this exact contract. A null contract matches keys with no
-        /// contract id.
+        /// Matches only a limit set on this exact contract. A null contract matches no key, so Find
+        /// goes on to the account-wide limit.
         /// </summary>
         internal bool IsFit(Contract contract)
         {
-            return contract.ID == ContractID;
+            return contract != null && contract.ID == ContractID;
         }
 
         /// <summary>

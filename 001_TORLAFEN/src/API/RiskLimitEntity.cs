@@ -82,17 +82,16 @@ namespace TORLAFEN.API
 
         internal bool IsFit(Account account)
         {
-            // With no account, the limit fits only when it has no account ID. With an account, it
-            // fits when the IDs match and no contract, exchange, kind, underlying or account type
-            // is set.
-            return account == null ? !AccountID.HasValue : 
-                account.ID == AccountID.GetValueOrDefault() && !ContractID.HasValue && !ExchangeID.HasValue && !ContractKind.HasValue && string.IsNullOrEmpty(Underlying) && !AccountType.HasValue;
+            // The limit fits when its account ID is the account's, or unset with no account, and
+            // no contract, exchange, kind, underlying or account type is set.
+            return (account == null ? !AccountID.HasValue : account.ID == AccountID.GetValueOrDefault()) &&
+                !ContractID.HasValue && !ExchangeID.HasValue && !ContractKind.HasValue && string.IsNullOrEmpty(Underlying) && !AccountType.HasValue;
         }
 
         internal bool IsFit(Contract contract)
         {
-            // An unset ContractID compares as its default value.
-            return contract.ID == ContractID.GetValueOrDefault();
+            // An unset ContractID compares as its default value. A null contract fits no limit.
+            return contract != null && contract.ID == ContractID.GetValueOrDefault();
         }
 
         internal bool IsFit(string baseSymbol)
