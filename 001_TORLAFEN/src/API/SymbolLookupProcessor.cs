@@ -163,13 +163,17 @@ namespace TORLAFEN.API
         if (criteria.DesiredResultCount > 0 && !(originalMode == Data.SymbolLookupMode.DescriptionStartsWith))
         {
           criteria.Mode = Data.SymbolLookupMode.SymbolStartsWith;
+          int before = fastResultContracts.Count;
           fastResultContracts.AddRange(ContractFilter(criteria, contracts, additionalFilter, criteria.DesiredResultCount));
+          criteria.DesiredResultCount -= fastResultContracts.Count - before;
         }
 
         if (criteria.DesiredResultCount > 0 && !(originalMode == Data.SymbolLookupMode.SymbolStartsWith))
         {
           criteria.Mode = Data.SymbolLookupMode.DescriptionStartsWith;
+          int before = fastResultContracts.Count;
           fastResultContracts.AddRange(ContractFilter(criteria, contracts, additionalFilter, criteria.DesiredResultCount));
+          criteria.DesiredResultCount -= fastResultContracts.Count - before;
         }
 
         criteria.Mode = originalMode;
@@ -184,7 +188,11 @@ namespace TORLAFEN.API
             {
               bool found1 = (c.Symbol.StartsWith(criteriaSearchText)
                              || c.Name.ToUpper().StartsWith(criteriaSearchText));
-              if (!found1) fastResultContracts.Add(c);
+              if (!found1)
+              {
+                fastResultContracts.Add(c);
+                if (--criteria.DesiredResultCount <= 0) break;
+              }
             }
           }
         }
