@@ -30,7 +30,7 @@ namespace TORLAFEN.API
     {
       // Net volume is long minus short, e.g. 5 long and 2 short give 3.
       Volume = position.LongPosition - position.ShortPosition;
-      Price = position.AvgPriceLong + position.AvgPriceShort;
+      Price = Volume > 0 ? position.AvgPriceLong : Volume < 0 ? position.AvgPriceShort : 0;
       TimeStamp = position.Timestamp;
     }
 
