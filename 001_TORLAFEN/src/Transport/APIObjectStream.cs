@@ -207,8 +207,8 @@ namespace TORLAFEN.Transport
 
 		private object ProcessLogonRequest2(TORLAFEN.Data.LogonRequest2 req)
 		{
-			byte[] buser= m_rsa.Decrypt(req.User,false);
-			byte[] bpass = m_rsa.Decrypt(req.Password,false);
+			byte[] buser= Decrypt(req.User);
+			byte[] bpass = Decrypt(req.Password);
 			m_MaxLength=WorkingMaxLength;
 			return new LogonRequest2(Encoding.UTF8.GetString(buser),Encoding.UTF8.GetString(bpass));
 		}
@@ -231,9 +231,27 @@ namespace TORLAFEN.Transport
 		}
 
 
+		/// <summary>
+		/// A ciphertext that does not decrypt gives random bytes of a key's length instead of an
+		/// error, so the sender cannot tell a bad padding from a wrong key or logon.
+		/// </summary>
+		private byte[] Decrypt(byte[] data)
+		{
+			try
+			{
+				return m_rsa.Decrypt(data,false);
+			}
+			catch (CryptographicException)
+			{
+				byte[] random = new byte[m_rc2.KeySize / 8];
+				RandomNumberGenerator.Create().GetBytes(random);
+				return random;
+			}
+		}
+
 		private void ProcessAuthRequest(AuthRequest req)
 		{
-			byte[] key = m_rsa.Decrypt(req.key,false);
+			byte[] key = Decrypt(req.key);
 			m_rc2.Key = key;
 			m_rc2.IV = req.IV;
 			m_Reader.SetCryptoProvider(m_rc2);
