@@ -105,8 +105,10 @@ namespace TORLAFEN.Transport
 				// The shared buffer limits a datagram to 4096 bytes.
 				m_Socket.BeginReceiveFrom(m_buf, 0, m_buf.Length, SocketFlags.None, ref m_ReceivingEP, ReceiveCallback, null);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Console.WriteLine("Receive: {0}", e);
+				Close();
 			}
 		}
 
