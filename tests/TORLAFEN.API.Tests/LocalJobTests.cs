@@ -192,6 +192,7 @@ namespace TORLAFEN.API.Tests
 				Assert.Same(dates, dates.Update(end, 0));
 				Assert.Equal(end.AddDays(-9), ((Duration.DateDuration)dates.Update(end.AddDays(-9), 0)).StartDate);
 				Assert.Equal(900, ((Duration.AmountDuration)Duration.Amount(500).Update(end, 900)).Amount);
+				Assert.Equal(end, ((Duration.AmountDuration)Duration.Amount(500, end).Update(end, 900)).EndDate);
 			}
 		}
 

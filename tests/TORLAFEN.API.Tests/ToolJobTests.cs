@@ -317,6 +317,7 @@ namespace TORLAFEN.API.Tests
 			Assert.Equal(gtx.Serialize(), GtxOrderExtData.Parse(gtx.Serialize()).Serialize());
 			var partial = GtxOrderExtData.Parse("MinQty=abc;MaxFloor=7;maxfloor=9;RightHand=True;Bogus=1;NoValue");
 			Assert.Equal(new object[] { 0, 7, true }, new object[] { partial.MinQty, partial.MaxFloor, partial.RightHand });
+			Assert.Equal("", ((OSM.RootOrder)new OSM.RootOrder(new OsmRootOrder { AlgoName = "" }).Clone()).AlgoName);
 		}
 
 		// Job L15: the sender location of an order goes down as its country/subdivision code.
@@ -386,6 +387,10 @@ namespace TORLAFEN.API.Tests
 			Assert.Equal(1, levels.Count);
 			Assert.False(levels.IsDeleted);
 			Assert.Equal(new[] { 0 }, levels.SerializeWith(entity).Cast<Protocol.RiskLimitMarginLevel>().Select(l => l.Level));
+			levels.Update((RiskLimit)new Protocol.RiskLimitMarginLevel { Level = 3, Limit = 30, Margin = 9 });
+			var clone = (RiskLimitMarginLevels)levels.Clone();
+			Assert.Equal(0, levels.CompareTo(clone));
+			Assert.Equal(new[] { 0, 3 }, clone.SerializeWith(entity).Cast<Protocol.RiskLimitMarginLevel>().Select(l => l.Level));
 		}
 	}
 }

@@ -171,6 +171,11 @@ namespace TORLAFEN.API.Tests
 
 				session.Await(done => client.OnAvgPositionChanged += (a, p) => done(), () => client.UseHypoPnL = true);
 				Assert.Equal(1000, session.Ui.Invoke(() => account.Balances[usd].HypoPnL), 6);
+
+				session.Await(done => client.OnAvgPositionChanged += (a, p) => done(),
+					() => session.Layer.Send(new ClientResponse { Account = new AccountRequest { Position = new Data.Position { AccountID = 10, ContractID = 71, LongPosition = 3, AvgPriceLong = 4000, ShortPosition = 1, AvgPriceShort = 4020, Date = DateTime.UtcNow.Date, Timestamp = DateTime.UtcNow } } }));
+				Assert.Equal(4000, account.AvgPositions[es].Net.Price);
+				Assert.Equal(50 * 10 * 2, session.Ui.Invoke(() => account.AvgPositions[es].OTE), 6);
 			}
 		}
 
