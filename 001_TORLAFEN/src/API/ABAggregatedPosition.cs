@@ -20,33 +20,33 @@ namespace TORLAFEN.API
 			Contract = contract;
 			PositionContract = contract;
 
-			// Each lazy total is summed on first read and checked against revisions by СheckCalc,
+			// Each lazy total is summed on first read and checked against revisions by CheckCalc,
 			// so reads between revision changes reuse the cached value.
-			_currencyGain = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyGain), СheckCalc);
-			_currencyInitialMargin = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyInitialMargin), СheckCalc);
-			_currencyMaintenanceMargin = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyMaintenanceMargin), СheckCalc);
-			_currencyNetGain = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyNetGain), СheckCalc);
-			_currencyOTE = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyOTE), СheckCalc);
-			_currencySettlePnL = new LazyValueDouble(CalculateSumFunc(x => x.CurrencySettlePnL), СheckCalc);
-			_gain = new LazyValueDouble(CalculateSumFunc(x => x.Gain), СheckCalc);
-			_initialMargin = new LazyValueDouble(CalculateSumFunc(x => x.InitialMargin), СheckCalc);
-			_maintenanceMargin = new LazyValueDouble(CalculateSumFunc(x => x.MaintenanceMargin), СheckCalc);
-			_netGain = new LazyValueDouble(CalculateSumFunc(x => x.NetGain), СheckCalc);
-			_openCommissions = new LazyValueDouble(CalculateSumFunc(x => x.OpenCommissions), СheckCalc);
-			_ote = new LazyValueDouble(CalculateSumFunc(x => x.OTE), СheckCalc);
-			_realizedCommissions = new LazyValueDouble(CalculateSumFunc(x => x.RealizedCommissions), СheckCalc);
-			_settlePnL = new LazyValueDouble(CalculateSumFunc(x => x.SettlePnL), СheckCalc);
-			_hypoPnL = new LazyValueDouble(CalculateSumFunc(x => x.HypoPnL), СheckCalc);
-			_currencyHypoPnL = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyHypoPnL), СheckCalc);
+			_currencyGain = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyGain), CheckCalc);
+			_currencyInitialMargin = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyInitialMargin), CheckCalc);
+			_currencyMaintenanceMargin = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyMaintenanceMargin), CheckCalc);
+			_currencyNetGain = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyNetGain), CheckCalc);
+			_currencyOTE = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyOTE), CheckCalc);
+			_currencySettlePnL = new LazyValueDouble(CalculateSumFunc(x => x.CurrencySettlePnL), CheckCalc);
+			_gain = new LazyValueDouble(CalculateSumFunc(x => x.Gain), CheckCalc);
+			_initialMargin = new LazyValueDouble(CalculateSumFunc(x => x.InitialMargin), CheckCalc);
+			_maintenanceMargin = new LazyValueDouble(CalculateSumFunc(x => x.MaintenanceMargin), CheckCalc);
+			_netGain = new LazyValueDouble(CalculateSumFunc(x => x.NetGain), CheckCalc);
+			_openCommissions = new LazyValueDouble(CalculateSumFunc(x => x.OpenCommissions), CheckCalc);
+			_ote = new LazyValueDouble(CalculateSumFunc(x => x.OTE), CheckCalc);
+			_realizedCommissions = new LazyValueDouble(CalculateSumFunc(x => x.RealizedCommissions), CheckCalc);
+			_settlePnL = new LazyValueDouble(CalculateSumFunc(x => x.SettlePnL), CheckCalc);
+			_hypoPnL = new LazyValueDouble(CalculateSumFunc(x => x.HypoPnL), CheckCalc);
+			_currencyHypoPnL = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyHypoPnL), CheckCalc);
 
-			_currencyCostBasis = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyCostBasis), СheckCalc);
-			_costBasis = new LazyValueDouble(CalculateSumFunc(x => x.CostBasis), СheckCalc);
-			_currencyMarketValue = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyMarketValue), СheckCalc);
-			_marketValue = new LazyValueDouble(CalculateSumFunc(x => x.MarketValue), СheckCalc);
-			_long = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Long), СheckCalc);
-			_short = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Short), СheckCalc);
-			_net = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Net), СheckCalc);
-			_prev = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Prev), СheckCalc);
+			_currencyCostBasis = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyCostBasis), CheckCalc);
+			_costBasis = new LazyValueDouble(CalculateSumFunc(x => x.CostBasis), CheckCalc);
+			_currencyMarketValue = new LazyValueDouble(CalculateSumFunc(x => x.CurrencyMarketValue), CheckCalc);
+			_marketValue = new LazyValueDouble(CalculateSumFunc(x => x.MarketValue), CheckCalc);
+			_long = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Long), CheckCalc);
+			_short = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Short), CheckCalc);
+			_net = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Net), CheckCalc);
+			_prev = new LazyValue<VolPrice>(CalculateSumVolPriceFunc(x => x.Prev), CheckCalc);
 
 			// Starting at the current global revision means the first check finds nothing newer to
 			// reset, so the first values come from the fresh lazy objects.
@@ -75,7 +75,7 @@ namespace TORLAFEN.API
 			}
 		}
 
-		private void СheckCalc()
+		private void CheckCalc()
 		{
 			// Positions are only scanned when the global counter has moved past the last seen
 			// revision, which keeps repeated reads cheap.
