@@ -87,7 +87,6 @@ namespace TORLAFEN.API
         {
             if (!IsEnabled)
                 return;
-            // XCEL-8160
             if (_optionSubscriptions[contract] > 0)
             {
                 // dont block the parent thread        

@@ -94,13 +94,13 @@ namespace TORLAFEN.API
             set { Version.Price2 = value; }
         }
 
-        public virtual int? DeltaTicks // XCEL-27358
+        public virtual int? DeltaTicks
         {
             get { return Version.DeltaTicks; }
             set { Version.DeltaTicks = value; }
         }
 
-        public virtual int? DeltaTicks2 // XCEL-27358
+        public virtual int? DeltaTicks2
         {
             get { return Version.DeltaTicks2; }
             set { Version.DeltaTicks2 = value; }
@@ -111,7 +111,7 @@ namespace TORLAFEN.API
             get { return Version.Flags; }
             set
             {
-                if (Version.Flags != value) // XCEL-22547
+                if (Version.Flags != value)
                 {
                     // Leaving PegToBenchmark removes the Peg bit and entering it adds the bit, so
                     // ExecInst stays in step with the flag. Setting the same value again does
@@ -124,7 +124,7 @@ namespace TORLAFEN.API
                     Version.Flags = value;
                     if (Version.Flags == OrderFlags.PegToBenchmark)
                     {
-                        ExecInst |= ExecInst.Peg; // XCEL-22547
+                        ExecInst |= ExecInst.Peg;
                     }
                 }
             }
@@ -199,8 +199,7 @@ namespace TORLAFEN.API
                 Order.AllocationBlock = value;
                 if (value != null)
                 {
-                    // XCEL-12400
-                    if (Order.Account == null && Order.AllocationBlock.Items.Count > 0) // XCEL-16196
+                    if (Order.Account == null && Order.AllocationBlock.Items.Count > 0)
                     {
                         foreach (Account a in Client.WashAccounts)
                         {
@@ -239,13 +238,13 @@ namespace TORLAFEN.API
             ExtData = new VolumeBasedStopData(volume);
         }
 
-        public void SetIcebergData(int volume) // XCEL-3840
+        public void SetIcebergData(int volume)
         {
             ExtData = new IcebergData(volume);
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public void SetGtxData(int minQty, int maxFloor, int matchIncrement, PegScope pegScope, TriggerPriceType triggerPriceType, bool rightHand, AvgPxLimitType avgPxLimit) // XCEL-21067
+        public void SetGtxData(int minQty, int maxFloor, int matchIncrement, PegScope pegScope, TriggerPriceType triggerPriceType, bool rightHand, AvgPxLimitType avgPxLimit)
         {
             ExtData = null;
         }
@@ -293,7 +292,7 @@ namespace TORLAFEN.API
             {
                 // An account outside the wash accounts cannot go with an allocation block unless
                 // the client is an admin.
-                if (Account != null && Client.WashAccounts[Account.ID] == null && !Client.Administrator.IsAdmin) // XCEL-51360 admin
+                if (Account != null && Client.WashAccounts[Account.ID] == null && !Client.Administrator.IsAdmin)
                 {
                     invalidparts |= OrderParts.AllocationBlock;
                 }
@@ -332,7 +331,7 @@ namespace TORLAFEN.API
                 if (CustomCompound != null)
                 {
                     CustomCompoundOrderType cot = Version.GetCompoundOrderType();
-                    if (CustomCompound.Verify(cot) != 0) // XCEL-20124
+                    if (CustomCompound.Verify(cot) != 0)
                     {
                         invalidparts |= OrderParts.CustomCompound;
                     }
@@ -342,7 +341,7 @@ namespace TORLAFEN.API
                     invalidparts |= OrderParts.Contract;
                 }
             }
-            else if (CustomCompound != null && CustomCompound.ID != Contract.ID) // XCEL-19654
+            else if (CustomCompound != null && CustomCompound.ID != Contract.ID)
             {
                 invalidparts |= OrderParts.CustomCompound;
             }
@@ -350,15 +349,15 @@ namespace TORLAFEN.API
             if (!Enum.IsDefined(typeof (OrderType), Type))
                 invalidparts |= OrderParts.Type;
 
-            if (Contract != null && Contract.Exchange != null && Contract.Exchange.Name == "CFE" && Type == OrderType.TrailingStop) // XCEL-57967: Trailing Stop
+            if (Contract != null && Contract.Exchange != null && Contract.Exchange.Name == "CFE" && Type == OrderType.TrailingStop)
                 invalidparts |= OrderParts.Type;
 
             // The price check applies only to types that use one or more prices. Compound and TAS
             // contracts may carry a zero or negative price.
-            if (Contract != null && !Contract.IsCompound && !Contract.IsTAS && GetPriceCount() >= 1 && Price <= 0) // XCEL-18925, XCEL-20057
+            if (Contract != null && !Contract.IsCompound && !Contract.IsTAS && GetPriceCount() >= 1 && Price <= 0)
                 invalidparts |= OrderParts.Price;
 
-            if (Contract != null && !Contract.IsCompound && !Contract.IsTAS && GetPriceCount() >= 2 && Price2 <= 0) // XCEL-18925, XCEL-20057
+            if (Contract != null && !Contract.IsCompound && !Contract.IsTAS && GetPriceCount() >= 2 && Price2 <= 0)
                 invalidparts |= OrderParts.Price2;
 
             if (!ValidateExtData())
@@ -372,7 +371,7 @@ namespace TORLAFEN.API
             }
 
             // Soft peg and peg to benchmark are allowed only on limit and iceberg orders.
-            if ((Flags == OrderFlags.SoftPeg || Flags == OrderFlags.PegToBenchmark) && (Type != OrderType.Limit && Type != OrderType.Iceberg)) // XCEL-22547
+            if ((Flags == OrderFlags.SoftPeg || Flags == OrderFlags.PegToBenchmark) && (Type != OrderType.Limit && Type != OrderType.Iceberg))
             {
                 invalidparts |= OrderParts.Flag;
             }
@@ -417,7 +416,7 @@ namespace TORLAFEN.API
         {
             // With a provider, the format string is passed to string.Format with this draft
             // supplied as its argument.
-            return (provider == null ? ToString(format) : string.Format(provider, format, this)); // XCEL-62428
+            return (provider == null ? ToString(format) : string.Format(provider, format, this));
         }
 
         #endregion
