@@ -1,4 +1,4 @@
-// The other process of the remoting test (job S28): reaches the client that the test process
+// The other process of the remoting test: reaches the client that the test process
 // hosts over IPC, reads from it and prints the news event it raises ("none" when nobody hosts it).
 using System;
 using System.Threading;

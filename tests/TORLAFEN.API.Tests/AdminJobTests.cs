@@ -51,7 +51,7 @@ namespace TORLAFEN.API.Tests
 			return last;
 		}
 
-		// Job S2 (updates): traders, relations, user status and pit groups pushed after the login
+		// Traders, relations, user status and pit groups pushed after the login
 		// replace the client's lists and raise their events.
 		[Fact]
 		public void ConfigUpdatesRaiseTheirEvents()
@@ -79,7 +79,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S20: an administrator sees the risk limits the server sends, edits one and approves
+		// An administrator sees the risk limits the server sends, edits one and approves
 		// it; a zero order quantity locks the account.
 		[Fact]
 		public void RiskLimitsAreViewedEditedAndApproved()
@@ -121,7 +121,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S20: locking an account sends the admin request; the server's list of frozen
+		// Locking an account sends the admin request; the server's list of frozen
 		// accounts then raises OnFrozenRiskChanged. Contract requests never carry the final flag.
 		[Fact]
 		public void LockingAnAccountFreezesIt()
@@ -148,7 +148,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S21: a new monitoring rule goes to the server, whose echo adds it and completes the
+		// A new monitoring rule goes to the server, whose echo adds it and completes the
 		// call; a signal on it arrives, is taken over, and its status change comes back.
 		[Fact]
 		public void MonitoringRuleAndSignalRoundTrip()
@@ -195,7 +195,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S21: a rule change the server refuses completes the call with its failure message.
+		// A rule change the server refuses completes the call with its failure message.
 		[Fact]
 		public void RefusedMonitoringRuleReportsTheFailure()
 		{
@@ -216,7 +216,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S22: the administrator's dashboard goes to the server, and the board it sends back
+		// The administrator's dashboard goes to the server, and the board it sends back
 		// replaces DashboardMessages and raises OnDashboardChanged.
 		[Fact]
 		public void SubmittedDashboardComesBack()
@@ -240,7 +240,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S23: a cash adjustment is requested, and the balance the server sends back raises
+		// A cash adjustment is requested, and the balance the server sends back raises
 		// OnBalanceChanged.
 		[Fact]
 		public void CashAdjustmentChangesTheBalance()
@@ -268,7 +268,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S24: chat from a known user, news on a read channel, system news and a server error
+		// Chat from a known user, news on a read channel, system news and a server error
 		// reach their events.
 		[Fact]
 		public void MessagesAndErrorsReachTheirEvents()
@@ -297,7 +297,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S24: a response the client cannot process (a signal of an unknown rule) raises
+		// A response the client cannot process (a signal of an unknown rule) raises
 		// OnError and is reported to the server as a system message.
 		[Fact]
 		public void UnprocessableResponseIsReported()
@@ -314,7 +314,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S25: the user's other sessions come with the login and with later updates, and one
+		// The user's other sessions come with the login and with later updates, and one
 		// of them can be disconnected.
 		[Fact]
 		public void OtherSessionsAreListedAndDisconnected()
@@ -340,7 +340,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S26: a server strategy described at login is started, confirmed under its server
+		// A server strategy described at login is started, confirmed under its server
 		// ID, reported started, stopped and reported stopped.
 		[Fact]
 		public void ServerStrategyStartsAndStops()
@@ -384,7 +384,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S27: the OSM algo list the server pushes is loaded and raised.
+		// The OSM algo list the server pushes is loaded and raised.
 		[Fact]
 		public void OsmAlgoListIsLoaded()
 		{

@@ -16,7 +16,7 @@ namespace TORLAFEN.API.Tests
 			return new ClientResponse { Contracts = contracts };
 		}
 
-		// Job S4: a lookup goes down with its criteria, the server's hits come up as OnSymbolLookup.
+		// A lookup goes down with its criteria, the server's hits come up as OnSymbolLookup.
 		[Fact]
 		public void SymbolLookupRaisesOnSymbolLookup()
 		{
@@ -42,7 +42,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S4 rules: hits in the cache that fill the request answer without the server; empty text is refused.
+		// Hits in the cache that fill the request answer without the server; empty text is refused.
 		[Fact]
 		public void SymbolLookupAnswersFromTheCacheAndRefusesEmptyText()
 		{
@@ -58,7 +58,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S5: quote details, index components and the product calendar each come back with their event.
+		// Quote details, index components and the product calendar each come back with their event.
 		[Fact]
 		public void ContractInfoRequestsRaiseTheirEvents()
 		{
@@ -101,7 +101,7 @@ namespace TORLAFEN.API.Tests
 			return login;
 		}
 
-		// Job S6: a compound built by the program goes down with its legs; the server's new contract comes up as OnContractCreated.
+		// A compound built by the program goes down with its legs; the server's new contract comes up as OnContractCreated.
 		[Fact]
 		public void CreateContractFromCompoundRaisesOnContractCreated()
 		{
@@ -132,7 +132,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S12: a user rule with back adjustment; subscribing "@ES" fetches the calendar and the offsets,
+		// A user rule with back adjustment; subscribing "@ES" fetches the calendar and the offsets,
 		// follows the front month and shows its prices shifted by the offsets on the @ contract.
 		[Fact]
 		public void ContinuousContractFollowsTheFrontMonthWithOffsets()
@@ -200,7 +200,7 @@ namespace TORLAFEN.API.Tests
 			return login;
 		}
 
-		// Job S13: a deal-quote subscription goes down as a DEAL_QUOTE price request; the dealer's quote comes up as OnDealQuoteUpdated.
+		// A deal-quote subscription goes down as a DEAL_QUOTE price request; the dealer's quote comes up as OnDealQuoteUpdated.
 		[Fact]
 		public void DealQuoteSubscriptionRaisesOnDealQuoteUpdated()
 		{
@@ -231,7 +231,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S14: the volatility subscription's full update raises OnVolatilitySubscriptionChanged, later updates OnContractVolatilityChanged.
+		// The volatility subscription's full update raises OnVolatilitySubscriptionChanged, later updates OnContractVolatilityChanged.
 		[Fact]
 		public void VolatilityFeedRaisesItsEvents()
 		{

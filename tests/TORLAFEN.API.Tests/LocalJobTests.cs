@@ -44,7 +44,7 @@ namespace TORLAFEN.API.Tests
 			return new Price(new Data.Quote { BidPrice = bid, AskPrice = ask });
 		}
 
-		// Job L1: the option contracts of a logged-in client price with their base contract's model:
+		// The option contracts of a logged-in client price with their base contract's model:
 		// Black-Scholes S=K=100, r=5%, sigma=20%, T=1 gives the textbook 10.4506 / 5.5735, put-call
 		// parity holds, the greeks are the analytic ones and the implied volatility comes back.
 		[Fact]
@@ -71,7 +71,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L1: the other models over the same contracts - Black76 (futures form, b = 0), the
+		// The other models over the same contracts - Black76 (futures form, b = 0), the
 		// American approximations, which are worth at least the European value and exactly the
 		// intrinsic one deep in the money, Bachelier's round trip, and a NaN volatility that clears.
 		[Fact]
@@ -118,7 +118,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 	
-		// Job L2: a 32nds contract of the client formats and parses its prices (with the half-tick
+		// A 32nds contract of the client formats and parses its prices (with the half-tick
 		// digit), an order draft shows them through its format codes, money and kilo quantities.
 		[Fact]
 		public void PricesMoneyAndQuantitiesFormatAndParse()
@@ -156,7 +156,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L3: a bar subscription sends its duration and (nested) bar description down in the
+		// A bar subscription sends its duration and (nested) bar description down in the
 		// PriceRequest; the cancel repeats only the type; durations only grow.
 		[Fact]
 		public void SubscriptionDescriptorsFillThePriceRequest()
@@ -196,7 +196,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L4: contracts of the client carry their own month and year (sorted by them), base
+		// Contracts of the client carry their own month and year (sorted by them), base
 		// names come from contract and option symbols, product-calendar months give month codes.
 		[Fact]
 		public void ContractMonthsAndBaseNames()
@@ -224,7 +224,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L5: lookup criteria filter the client's contracts locally: text modes, kinds, option
+		// Lookup criteria filter the client's contracts locally: text modes, kinds, option
 		// side and strike range, and an And/Or chain.
 		[Fact]
 		public void SymbolLookupCriteriaFilterContracts()

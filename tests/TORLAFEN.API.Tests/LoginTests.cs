@@ -41,7 +41,7 @@ namespace TORLAFEN.API.Tests
 			return new Data.Contract { ID = id, BaseContractID = baseContractID, Symbol = symbol, ExpirationMonth = month, ExpirationDate = new DateTime(month / 100, month % 100, 18) };
 		}
 
-		// S2: the login snapshot fills the client's collections and raises OnLoginComplete.
+		// The login snapshot fills the client's collections and raises OnLoginComplete.
 		[Fact]
 		public void LoginThroughTheLayerLoadsTheSnapshot()
 		{
@@ -57,7 +57,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// S1: a refused login raises OnLoginFailed; a session the server closed for good raises
+		// A refused login raises OnLoginFailed; a session the server closed for good raises
 		// OnDisconnected and OnForciblyDisconnected when its stream drops.
 		[Fact]
 		public void RefusedLoginAndForcedDisconnectAreReported()
@@ -90,7 +90,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// S3: RequestContracts sends its request down and the answer raises OnContractsChanged.
+		// RequestContracts sends its request down and the answer raises OnContractsChanged.
 		[Fact]
 		public void RequestContractsRaisesOnContractsChanged()
 		{
@@ -108,7 +108,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// S29: only a signed assembly's layers are loaded.
+		// Only a signed assembly's layers are loaded.
 		[Fact]
 		public void LoaderRefusesAnUnsignedAssembly()
 		{
@@ -119,7 +119,7 @@ namespace TORLAFEN.API.Tests
 		}
 	}
 
-	// S1: the server speaks first; the client checks its key before it answers.
+	// The server speaks first; the client checks its key before it answers.
 	public class HandshakeTests
 	{
 		private static ClientRequest Handshake(RSAParameters key, out string error)

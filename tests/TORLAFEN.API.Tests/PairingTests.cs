@@ -19,7 +19,7 @@ namespace TORLAFEN.API.Tests
 			return new PositionFill(fill);
 		}
 
-		// Job L7: the pairing over fills of two days (PositionPairer over DALLANIX): day one buys 2
+		// The pairing over fills of two days (PositionPairer over DALLANIX): day one buys 2
 		// at 100 and sells 1 at 104, day two sells 2 at 101 - first in, first out, realized
 		// (104-100 + 101-100) * 1000, one short left at 101; a busted fill unpairs again.
 		[Fact]

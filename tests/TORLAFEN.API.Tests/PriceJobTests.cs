@@ -31,7 +31,7 @@ namespace TORLAFEN.API.Tests
 			return new Data.Bar { Timestamp = time, Open = close - 1, High = close + 1, Low = close - 2, Close = close, Volume = 10 };
 		}
 
-		// Job S7: Subscribe sends a price request; the quotes raise OnPriceChanged (throttled) and
+		// Subscribe sends a price request; the quotes raise OnPriceChanged (throttled) and
 		// OnPriceTick, fill Contract.CurrentPrice; Unsubscribe ends the subscription on the server.
 		[Fact]
 		public void SubscribeStreamsQuotesUntilUnsubscribed()
@@ -64,7 +64,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S7: a server currency rate raises OnCurrencyPriceChanged; a quote of a USD pair sets
+		// A server currency rate raises OnCurrencyPriceChanged; a quote of a USD pair sets
 		// the rate of the matching "*" currency (inverted when USD comes first), which the server's
 		// common rates no longer overwrite.
 		[Fact]
@@ -101,7 +101,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S8: SubscribeDOM sends a DOM request; the book fills Contract.DOM and raises
+		// SubscribeDOM sends a DOM request; the book fills Contract.DOM and raises
 		// OnDOMChanged; a delta replaces, adds and (size 0) removes levels.
 		[Fact]
 		public void SubscribeDOMFillsTheContractBook()
@@ -136,7 +136,7 @@ namespace TORLAFEN.API.Tests
 			return Enumerable.Range(0, list.Length).Select(i => list[i]).ToArray();
 		}
 
-		// Job S9: SubscribeHistogram sends a histogram request; the reply raises OnHistogramReceived
+		// SubscribeHistogram sends a histogram request; the reply raises OnHistogramReceived
 		// with the contract's histogram; an update of the same time merges (volume 0 removes a level).
 		[Fact]
 		public void SubscribeHistogramRaisesOnHistogramReceived()
@@ -163,7 +163,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S10: SubscribeTicks streams ticks to OnTicksReceived for its subscription until
+		// SubscribeTicks streams ticks to OnTicksReceived for its subscription until
 		// CancelSubscription ends it; RequestTicks asks once.
 		[Fact]
 		public void TicksArriveForTheirSubscription()
@@ -195,7 +195,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S10: a request the price restraints refuse (start in the future) is not sent; it is
+		// A request the price restraints refuse (start in the future) is not sent; it is
 		// answered locally with no ticks.
 		[Fact]
 		public void RefusedTickRequestEndsEmptyWithoutTheServer()
@@ -211,7 +211,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S11: RequestBars raises OnBarsReceived and OnBarCollectionReceived; RequestHistory
+		// RequestBars raises OnBarsReceived and OnBarCollectionReceived; RequestHistory
 		// also raises the history events; a Duration/BarDescription subscription streams bars until
 		// it is cancelled.
 		[Fact]

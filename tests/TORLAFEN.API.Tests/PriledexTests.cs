@@ -9,7 +9,7 @@ using Xunit;
 
 namespace TORLAFEN.API.Tests
 {
-	// Job P1: the adapter a charting program loads, connected behind the login through the test layer.
+	// The adapter a charting program loads, connected behind the login through the test layer.
 	public class PriledexTests
 	{
 		private static Data.BaseContract Base(int id, string symbol, ContractKind kind)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TORLAFEN.API.Tests
 {
-	// Job S28: one process hosts its client over IPC, another uses it and gets its events.
+	// One process hosts its client over IPC, another uses it and gets its events.
 	public class RemotingTests
 	{
 		[Fact]

@@ -47,7 +47,7 @@ namespace TORLAFEN.API.Tests
 			Ui.Invoke(() => { client.Disconnect(); client.Dispose(); });
 		}
 
-		// Job L10: the certificate Connect sends is the running process's name, version and module
+		// The certificate Connect sends is the running process's name, version and module
 		// hash; the machine id is an MD5 even where WMI is missing (Mono).
 		[Fact]
 		public void TheRunningProcessGetsItsCertificateAndMachineId()
@@ -64,7 +64,7 @@ namespace TORLAFEN.API.Tests
 			Assert.Equal(16, Convert.FromBase64String(machineId).Length);
 		}
 
-		// Job L10: the module hash is one MD5 over all files in order, read in 1 MB blocks.
+		// The module hash is one MD5 over all files in order, read in 1 MB blocks.
 		[Fact]
 		public void ModuleHashIsOneStreamOverTheFiles()
 		{
@@ -89,7 +89,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L11: SetLoggingConfig turns transport and data feed logging on and off; the data feed
+		// SetLoggingConfig turns transport and data feed logging on and off; the data feed
 		// log takes every DataFeedLogIndexNumber-th price of a subscription, at most once an interval.
 		[Fact]
 		public void LoggingConfigChoosesWhatTheConnectionLogs()
@@ -132,7 +132,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L11: the data log prefixes the context pushed on the thread, and disposing an outer
+		// The data log prefixes the context pushed on the thread, and disposing an outer
 		// push also drops what was pushed inside it.
 		[Fact]
 		public void LogLinesCarryTheirThreadContext()
@@ -151,7 +151,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L12: Connect reaches the order port and the price port above it; once logged in,
+		// Connect reaches the order port and the price port above it; once logged in,
 		// auto-reconnect connects again after the server drops the order stream.
 		[Fact]
 		public void AutoReconnectConnectsAgainAfterTheLogin()
@@ -181,7 +181,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L12: before the first login auto-reconnect is held back, so a dropped connection is
+		// Before the first login auto-reconnect is held back, so a dropped connection is
 		// reported and not retried; client info may be set only by the vendor's signed program.
 		[Fact]
 		public void NoReconnectBeforeTheFirstLoginAndClientInfoIsGuarded()
@@ -245,7 +245,7 @@ namespace TORLAFEN.API.Tests
 			return draft;
 		}
 
-		// Job L14: an OSM order checked against the algo list the server sent carries the algo and
+		// An OSM order checked against the algo list the server sent carries the algo and
 		// its parameters down with the order.
 		[Fact]
 		public void OsmOrderIsCheckedAgainstTheAlgoListAndSent()
@@ -271,7 +271,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L14: what the algo check refuses; server strategy parameters made from their
+		// What the algo check refuses; server strategy parameters made from their
 		// descriptions, checked and sent; GTX extended data read back from its text.
 		[Fact]
 		public void AlgoAndStrategyParametersAreChecked()
@@ -320,7 +320,7 @@ namespace TORLAFEN.API.Tests
 			Assert.Equal("", ((OSM.RootOrder)new OSM.RootOrder(new OsmRootOrder { AlgoName = "" }).Clone()).AlgoName);
 		}
 
-		// Job L15: the sender location of an order goes down as its country/subdivision code.
+		// The sender location of an order goes down as its country/subdivision code.
 		[Fact]
 		public void OrderCarriesItsSenderLocation()
 		{
@@ -341,7 +341,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L15: locations are equal by their codes; enum names parse without case and never as
+		// Locations are equal by their codes; enum names parse without case and never as
 		// numbers; profile folders need all three parts.
 		[Fact]
 		public void LocationsEnumNamesAndFolders()
@@ -363,7 +363,7 @@ namespace TORLAFEN.API.Tests
 			Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Co\App\Client\", FolderInfo.AppLocalDataFolder);
 		}
 
-		// Job L15: risk-limit values made from the server's limits, compared, merged and sent back.
+		// Risk-limit values made from the server's limits, compared, merged and sent back.
 		[Fact]
 		public void RiskLimitValuesFollowTheirKinds()
 		{

@@ -33,7 +33,7 @@ namespace TORLAFEN.API.Tests
 			return new ClientResponse { Order = order };
 		}
 
-		// Job S17: place an order, see it confirmed, modified, filled and cancelled.
+		// Place an order, see it confirmed, modified, filled and cancelled.
 		[Fact]
 		public void OrderIsPlacedConfirmedModifiedFilledAndCancelled()
 		{
@@ -90,7 +90,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 	
-		// Job S17: a cancel issued before the confirmation waits for the server ID; the confirmation links the OCO pair.
+		// A cancel issued before the confirmation waits for the server ID; the confirmation links the OCO pair.
 		[Fact]
 		public void CancelBeforeConfirmationIsSentWithTheServerIDAndOCOIsLinked()
 		{
@@ -139,7 +139,7 @@ namespace TORLAFEN.API.Tests
 			return login;
 		}
 
-		// Job S15: positions and balances from the login, P&L on a new price, a balance update, hypothetical P&L.
+		// Positions and balances from the login, P&L on a new price, a balance update, hypothetical P&L.
 		[Fact]
 		public void PositionsAndBalancesFollowPricesAndUpdates()
 		{
@@ -197,7 +197,7 @@ namespace TORLAFEN.API.Tests
 			return login;
 		}
 
-		// Job S18: allocation blocks go down and come back; the server's post-allocation of a fill arrives on the order.
+		// Allocation blocks go down and come back; the server's post-allocation of a fill arrives on the order.
 		[Fact]
 		public void AllocationBlocksAndPostAllocationReachTheClient()
 		{
@@ -245,7 +245,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S19: a margin calculation goes down with the hypothetical trades merged per contract; the result comes up.
+		// A margin calculation goes down with the hypothetical trades merged per contract; the result comes up.
 		[Fact]
 		public void MarginCalculationIsRequestedAndCompleted()
 		{
@@ -279,7 +279,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job L13: the checks before sending refuse what the server would refuse.
+		// The checks before sending refuse what the server would refuse.
 		[Fact]
 		public void ChecksBeforeSendingRefuseBrokenInput()
 		{
@@ -322,7 +322,7 @@ namespace TORLAFEN.API.Tests
 			}
 		}
 
-		// Job S16: with greek calculation on, live quotes of an option and its future give the option its greeks.
+		// With greek calculation on, live quotes of an option and its future give the option its greeks.
 		[Fact]
 		public void GreeksFollowLiveOptionPrices()
 		{

@@ -11,7 +11,7 @@ namespace TORLAFEN.API.Tests
 {
 	public class TransportTests
 	{
-		// S1 (transport): a loopback pair of ProtoClients exchanges messages both ways, then the
+		// A loopback pair of ProtoClients exchanges messages both ways, then the
 		// same after SetCryptoProvider with one RC2 key on both ends; a closed peer is reported.
 		[Fact]
 		public void ProtoClientPairExchangesPlainThenRc2Messages()

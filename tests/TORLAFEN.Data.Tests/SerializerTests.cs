@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORLAFEN.Data.Tests
 {
-	// Job L9: the wire protocol round trips through Protocol.Serializer over the ProtoSharp tags.
+	// The wire protocol round trips through Protocol.Serializer over the ProtoSharp tags.
 	public class SerializerTests
 	{
 		[Fact]

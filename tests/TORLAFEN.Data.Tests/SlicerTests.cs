@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TORLAFEN.Data.Tests
 {
-	// Job L6: the continuous-contract slicers cut a month list by the time and schedule rules.
+	// The continuous-contract slicers cut a month list by the time and schedule rules.
 	public class SlicerTests
 	{
 		private static readonly TimeSpan Border = TimeSpan.FromHours(17);
