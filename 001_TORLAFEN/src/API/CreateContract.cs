@@ -73,10 +73,7 @@ namespace TORLAFEN.API
 		private static ContractSortKey GetSortKey(Data.Contract contract, BaseContract baseContract, ContractKind contractKind, DateTime expirationDate)
 		{
 			if (contractKind == ContractKind.EQUITY || baseContract.ContractKind == ContractKind.SPOTFOREX)
-			{
-				var key = new ContractSortKey(baseContract.Symbol, contract.ExpirationMonth, 0);
-				return key;
-			}
+				return new ContractSortKey(baseContract.Symbol, contract.ExpirationMonth, 0);
 
 			// Forwards use a two-digit year times 100 plus the month, with the day as the third
 			// part. For example, year 2031 and month 6 give 3106.
