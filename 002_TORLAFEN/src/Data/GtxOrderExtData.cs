@@ -80,7 +80,7 @@ namespace TORLAFEN.Data
 						{
 							// Enums are read as their integer value, so the text must be numeric,
 							// as Serialize writes it.
-							f.SetValue( extData, int.Parse( value.ToString() ) );
+							f.SetValue( extData, int.Parse( value ) );
 						}
 						else
 						{
