@@ -98,11 +98,11 @@ namespace TORLAFEN.API
       _features = features;
       _certificate = certificate;
 
-      TcpClient server2 = new TcpClient();
+      TcpClient client = new TcpClient();
       _connecting = true;
       try
       {
-        server2.BeginConnect(server.Host, server.Port, _stream_OnConnected, server2);
+        client.BeginConnect(server.Host, server.Port, _stream_OnConnected, client);
       }
       catch (Exception ex)
       {

@@ -1282,7 +1282,7 @@ namespace TORLAFEN.API
         internal void LoadClient(APIData initdata)
         {
             WriteLog("Loading");
-            var todoStartTicks = DateTime.Now;
+            var loadStart = DateTime.Now;
 
             try
             {
@@ -1475,7 +1475,7 @@ namespace TORLAFEN.API
                 CompleteConnected = true;
 
                 DateTime afterLogin = DateTime.Now;
-                double loginDuration = (afterLogin - todoStartTicks).TotalMilliseconds;
+                double loginDuration = (afterLogin - loadStart).TotalMilliseconds;
 
                 // OnLoginComplete is raised for a full login, or for a light one that follows a
                 // raised disconnect. A silent light reconnect stays invisible to the client.
