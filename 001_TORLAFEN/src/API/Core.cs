@@ -1063,7 +1063,7 @@ namespace TORLAFEN.API
 
                     // The pit flag for the lookup comes from the base contract type, because pit
                     // and electronic contracts can share an ID.
-                    Contract c = Contracts.GetContract(((IDEntity)contract).ID, baseContract.Type == ContractType.Pit) ?? AddContract(contract);
+                    Contract c = Contracts.GetContract(contract.ID, baseContract.Type == ContractType.Pit) ?? AddContract(contract);
                     if (c != null)
                         yield return c;
                 }
@@ -1072,7 +1072,7 @@ namespace TORLAFEN.API
 
         private void AddMissingBaseContract(TORLAFEN.Data.BaseContract baseContract)
         {
-            if (!BaseContracts.ContainsKey(((IDEntity)baseContract).ID))
+            if (!BaseContracts.ContainsKey(baseContract.ID))
                 AddBaseContract(baseContract);
         }
 
@@ -1099,7 +1099,7 @@ namespace TORLAFEN.API
                     CurrencyAccountCheckList currencyAccountCheckList = new CurrencyAccountCheckList();
                     Tools.ForEachOrNull(response.Contracts, contract =>
                     {
-                        Contract c = Contracts.GetContract(((IDEntity)contract).ID, baseContract.Type == ContractType.Pit);
+                        Contract c = Contracts.GetContract(contract.ID, baseContract.Type == ContractType.Pit);
                         if (c == null) AddContract(contract);
                         else
                         {
@@ -1348,7 +1348,7 @@ namespace TORLAFEN.API
                     ProcessRoutes(initdata.Routes, false);
 
                     ContractGroups.Clear();
-                    Tools.ForEachOrNull(initdata.ContractGroups, cg => ContractGroups.Add(new ContractGroup(((IDEntity)cg).ID, ((NamedEntity)cg).Name)));
+                    Tools.ForEachOrNull(initdata.ContractGroups, cg => ContractGroups.Add(new ContractGroup(cg.ID, cg.Name)));
 
                     // Pending contracts must be merged into initdata before the contract lists are
                     // cleared and rebuilt from it.
@@ -1377,10 +1377,10 @@ namespace TORLAFEN.API
                     // its parent in the list.
                     if (initdata.Orders != null)
                         Tools.ForEachOrNull(initdata.Orders.Select(o => o.RefOrderID > 0, o => o),
-                            o => UpdateParentOrder(Orders[((IDEntity)o).ID], o.RefOrderID));
+                            o => UpdateParentOrder(Orders[o.ID], o.RefOrderID));
                     Tools.ForEachOrNull(initdata.Commands, command =>
                     {
-                        var commandOrder = Orders[((Data.OrderChild)command).OrderID];
+                        var commandOrder = Orders[command.OrderID];
                         if (commandOrder != null)
                             commandOrder.Commands.Update(new Command(command, commandOrder));
                     });
@@ -1390,10 +1390,10 @@ namespace TORLAFEN.API
                         var order = Orders[version.OrderID];
                         if (order == null)
                             continue;
-                        var command = order.Commands[((IDEntity)version).ID];
+                        var command = order.Commands[version.ID];
                         if (command == null)
                         {
-                            WriteLog("Order {0} Version {1} - command not found", order.ID, ((IDEntity)version).ID);
+                            WriteLog("Order {0} Version {1} - command not found", order.ID, version.ID);
                             continue;
                         }
                         // A version is attached only when its command exists. Versions share the
@@ -1568,12 +1568,12 @@ namespace TORLAFEN.API
                     var bc = response.BaseContract;
                     if (bc != null)
                     {
-                        if (initdata.BaseContracts.Find(x => ((IDEntity)x).ID == ((IDEntity)bc).ID) == null)
+                        if (initdata.BaseContracts.Find(x => x.ID == bc.ID) == null)
                             initdata.BaseContracts.Add(bc);
                     }
                     else
                     {
-                        bc = initdata.BaseContracts.Find(x => ((IDEntity)x).ID == response.BaseContractID);
+                        bc = initdata.BaseContracts.Find(x => x.ID == response.BaseContractID);
                     }
                     if (response.Contracts != null && bc != null)
                     {
@@ -1581,23 +1581,23 @@ namespace TORLAFEN.API
                         {
                             // A duplicate contract is only logged. The copy already in the init
                             // data wins.
-                            if (initdata.Contracts.Find(x => ((IDEntity)x).ID == ((IDEntity)contract).ID) == null)
+                            if (initdata.Contracts.Find(x => x.ID == contract.ID) == null)
                             {
                                 //try to insert pending contract before its parent.
                                 //if it fails to find a contract then the pending contract will be added last. It will work wrong, but without a crash.
                                 int pos = initdata.Contracts.FindIndex(
                                     x =>
-                                        x.ParentID == ((IDEntity)contract).ID ||
+                                        x.ParentID == contract.ID ||
                                             x.Compound != null && x.Compound.Legs != null && 
                                             x.Compound.Legs.Find(
-                                                l => l.ContractID == ((IDEntity) contract).ID) != null);
+                                                l => l.ContractID == contract.ID) != null);
                                 if (pos > -1)                                
                                     initdata.Contracts.Insert(pos, contract);
                                 else 
                                     initdata.Contracts.Add(contract);
                             }
                             else
-                               _client.LogCore("Double contract: {0}: {1}", ((IDEntity)contract).ID, bc.Symbol);
+                               _client.LogCore("Double contract: {0}: {1}", contract.ID, bc.Symbol);
                         }
                     }
                 }
@@ -1668,7 +1668,7 @@ namespace TORLAFEN.API
         {
             foreach (var trader in traders.NotNull())
             {
-                if (Users.ContainsKey(((IDEntity)trader).ID)) continue;
+                if (Users.ContainsKey(trader.ID)) continue;
                 Users.Add(new User(trader));
             }
         }
@@ -1685,7 +1685,7 @@ namespace TORLAFEN.API
             var pc = Contracts.GetContract(contract.ParentID);
             if (pc == null && contract.ParentID != 0)
             {
-                WriteLog("Unknown parent {0} for option {1}", contract.ParentID, ((IDEntity)contract).ID);
+                WriteLog("Unknown parent {0} for option {1}", contract.ParentID, contract.ID);
                 return null;
             }
             var legInfo = new List<Leg>();
@@ -1696,7 +1696,7 @@ namespace TORLAFEN.API
                     var contr = Contracts.GetContract(leg.ContractID);
                     if (contr == null)
                     {
-                        WriteLog("Unknown leg {0} for compound {1}", leg.ContractID, ((IDEntity)contract).ID);
+                        WriteLog("Unknown leg {0} for compound {1}", leg.ContractID, contract.ID);
                         return null;
                     }
                     legInfo.Add(new Leg(contr, leg.Quantity, leg.Weight));
@@ -1705,12 +1705,12 @@ namespace TORLAFEN.API
             var bc = BaseContracts[contract.BaseContractID];
             if (bc == null)
             {
-                WriteLog("BaseContract {0} not found for {1}", contract.BaseContractID, ((IDEntity)contract).ID);
+                WriteLog("BaseContract {0} not found for {1}", contract.BaseContractID, contract.ID);
                 return null;
             }
             if (bc.ContractKind == ContractKind.Option && contract.ParentID == 0)
             {
-                WriteLog("Undefined parent for equity option {0}", ((IDEntity)contract).ID);
+                WriteLog("Undefined parent for equity option {0}", contract.ID);
                 return null;
             }
             // After construction, the contract is added to the global list, to its base contract,
@@ -1738,7 +1738,7 @@ namespace TORLAFEN.API
         {
             if (string.IsNullOrEmpty(dataBaseContract.Symbol))
             {
-                WriteLog("Symbol is null for {0} {1}", ((IDEntity)dataBaseContract).ID, dataBaseContract.Type);
+                WriteLog("Symbol is null for {0} {1}", dataBaseContract.ID, dataBaseContract.Type);
                 return null;
             }
             var cg = ContractGroups[dataBaseContract.GroupID];
@@ -1835,7 +1835,7 @@ namespace TORLAFEN.API
             foreach (var dataTrader in traders.NotNull())
             {
                 Trader apiTrader;
-                if (Traders[((IDEntity)dataTrader).ID] == null)
+                if (Traders[dataTrader.ID] == null)
                 {
                     try
                     {
@@ -1844,21 +1844,21 @@ namespace TORLAFEN.API
                     }
                     catch (ArgumentNullException ex)
                     {
-                        throw new ArgumentNullException($"Trader: {dataTrader.Name ?? "null"}, Trader ID: {((IDEntity)dataTrader).ID}", ex);
+                        throw new ArgumentNullException($"Trader: {dataTrader.Name ?? "null"}, Trader ID: {dataTrader.ID}", ex);
                     }
 
                 }
                 else
                 {
-                    apiTrader = Traders[((IDEntity)dataTrader).ID];
+                    apiTrader = Traders[dataTrader.ID];
                     apiTrader.Update(dataTrader.Name, Categories[dataTrader.CategoryID]);
                     Traders.Update(apiTrader);
                 }
                 foreach (var dataAccount in dataTrader.Accounts.NotNull())
                 {
-                    if (Accounts.ContainsKey(((IDEntity)dataAccount).ID))
+                    if (Accounts.ContainsKey(dataAccount.ID))
                     {
-                        var acc = Accounts[((IDEntity)dataAccount).ID];
+                        var acc = Accounts[dataAccount.ID];
 
                         acc.Update(dataAccount, apiTrader, ClearingHouses[dataAccount.ClearingID]);
                         Accounts.Update(acc);
@@ -1875,7 +1875,7 @@ namespace TORLAFEN.API
                         }
                         catch (ArgumentNullException ex)
                         {
-                            throw new ArgumentNullException($"Trader: {dataTrader.Name}, Trader ID: {((IDEntity)dataTrader).ID}, Account: {dataAccount.Spec ?? "null"}, Account ID: {((IDEntity)dataAccount).ID}", ex);
+                            throw new ArgumentNullException($"Trader: {dataTrader.Name}, Trader ID: {dataTrader.ID}, Account: {dataAccount.Spec ?? "null"}, Account ID: {dataAccount.ID}", ex);
                         }
                     }
                 }
@@ -1904,7 +1904,7 @@ namespace TORLAFEN.API
             sortedLinks.Sort((x, y) => (x.ParentAccount != null).CompareTo(y.ParentAccount != null));
             foreach (var acc in sortedLinks)
             {
-                var a = Accounts[((IDEntity)acc).ID];
+                var a = Accounts[acc.ID];
                 if (a != null)
                 {
                     if (acc.ParentAccount != null)
@@ -1938,7 +1938,7 @@ namespace TORLAFEN.API
             PitGroups.Clear();
             foreach (var dataPitGroup in pitGroups.NotNull())
             {
-                if (((NamedEntity)dataPitGroup).Name == null)
+                if (dataPitGroup.Name == null)
                     Data.Log.WriteLine(Data.Severity.Warning, $"PitGroup with null Name: {dataPitGroup}");
                 else
                     PitGroups.Add(new PitGroup(dataPitGroup));
@@ -1978,7 +1978,7 @@ namespace TORLAFEN.API
             // Short orders map to SellShort or BuyToCover. The contract is looked up with the
             // order's pit flag first, then the other flag. Orders with an unknown contract or
             // account are not added.
-            var order = new Order(((IDEntity)orderdata).ID);
+            var order = new Order(orderdata.ID);
             order.Side = orderdata.Short ? (orderdata.Side == OrderSide.Buy ? OrderSide.BuyToCover : OrderSide.SellShort) : orderdata.Side;
             order.Timestamp = orderdata.Timestamp;
             order.Contract = Contracts.GetContract(orderdata.ContractID, orderdata.Pit) ?? Contracts.GetContract(orderdata.ContractID, !orderdata.Pit);
@@ -2014,13 +2014,13 @@ namespace TORLAFEN.API
 
         private void AddOrderState(TORLAFEN.Data.State datastate, bool callevent)
         {
-            var order = Orders[((Data.OrderChild)datastate).OrderID];
+            var order = Orders[datastate.OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for state {1} not found", ((Data.OrderChild)datastate).OrderID, ((IDEntity)datastate).ID);
+                WriteLog("Order {0} for state {1} not found", datastate.OrderID, datastate.ID);
                 return;
             }
-            if (order.States[((IDEntity)datastate).ID] != null) return;
+            if (order.States[datastate.ID] != null) return;
             AddOrderState(order, new State(datastate, order), callevent);
         }
 
@@ -2040,10 +2040,10 @@ namespace TORLAFEN.API
         /// </summary>
         private Fill CreateOrderFill(TORLAFEN.Data.Fill datafill)
         {
-            var order = Orders[((Data.OrderChild)datafill).OrderID];
+            var order = Orders[datafill.OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for fill {1} not found", ((Data.OrderChild)datafill).OrderID, ((IDEntity)datafill).ID);
+                WriteLog("Order {0} for fill {1} not found", datafill.OrderID, datafill.ID);
                 return null;
             }
 
@@ -2501,10 +2501,10 @@ namespace TORLAFEN.API
                 UpdateCurrency(contract, deferredEvents);
             foreach (var account in accountsOfContract)
             {
-                var position = (Position)account.DetailedPositions.GetOpenPosition(positionContract);
+                var position = account.DetailedPositions.GetOpenPosition(positionContract);
                 if (position != null)
                 {
-                    Position avg = (Position)account.AvgPositions[positionContract];
+                    Position avg = account.AvgPositions[positionContract];
                     if (avg != null)
                     {
                         // Forex averages depend on the live rate, so they are recomputed before
@@ -2773,7 +2773,7 @@ namespace TORLAFEN.API
         private void ProcessOrderCreated(OrderRequest response)
         {
             // for confirmation there will be no such order
-            var apiOrder = Orders[((IDEntity)response.Order).ID];
+            var apiOrder = Orders[response.Order.ID];
             if (apiOrder == null)
             {
                 var order = AddOrder(response.Order);
@@ -2818,21 +2818,21 @@ namespace TORLAFEN.API
 
         private void ProcessOrderVersion(OrderRequest response)
         {
-            var order = Orders[((Data.OrderChild)response.Version).OrderID];
+            var order = Orders[response.Version.OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for version {1} not found", ((Data.OrderChild)response.Version).OrderID, ((IDEntity)response.Version).ID);
+                WriteLog("Order {0} for version {1} not found", response.Version.OrderID, response.Version.ID);
                 return;
             }
 
-            var oldVersion = order.Versions[((IDEntity)response.Version).ID];
+            var oldVersion = order.Versions[response.Version.ID];
             if (oldVersion != null)
             {//update existing version
                 oldVersion.Update(response.Version);
             }
             else
             {
-                var version = new TORLAFEN.API.Version(order, response.Version, order.Commands[((IDEntity)response.Version).ID]);
+                var version = new TORLAFEN.API.Version(order, response.Version, order.Commands[response.Version.ID]);
                 order.Versions.Add(version);
             }
         }
@@ -2844,31 +2844,31 @@ namespace TORLAFEN.API
         /// </summary>
         private void ConfirmOrder(OrderRequest response)
         {
-            var order = Orders.UpdateID(response.ReplaceLocalID, ((IDEntity)response.Order).ID);
+            var order = Orders.UpdateID(response.ReplaceLocalID, response.Order.ID);
             if (order == null)
             {
-                WriteLog("Order {0} for confirmation {1} not found", response.ReplaceLocalID, ((IDEntity)response.Order).ID);
+                WriteLog("Order {0} for confirmation {1} not found", response.ReplaceLocalID, response.Order.ID);
                 return;
             }
             order.Timestamp = response.Order.Timestamp;
-            var command = order.Commands.UpdateID(response.ReplaceLocalID, ((IDEntity)response.Order).ID);
+            var command = order.Commands.UpdateID(response.ReplaceLocalID, response.Order.ID);
             if (command == null)
             {
-                WriteLog("Order {0} Command {1} not found", ((IDEntity)response.Order).ID, response.ReplaceLocalID);
+                WriteLog("Order {0} Command {1} not found", response.Order.ID, response.ReplaceLocalID);
                 return;
             }
             command.Timestamp = response.Order.Timestamp;
             command.ResultTimestamp = response.Order.Timestamp;
-            var version = order.Versions.UpdateID(response.ReplaceLocalID, ((IDEntity)response.Order).ID);
+            var version = order.Versions.UpdateID(response.ReplaceLocalID, response.Order.ID);
             if (version == null)
             {
-                WriteLog("Order {0} Version {1} not found", ((IDEntity)response.Order).ID, response.ReplaceLocalID);
+                WriteLog("Order {0} Version {1} not found", response.Order.ID, response.ReplaceLocalID);
                 return;
             }
-            var state = order.States.UpdateID(0, ((IDEntity)response.State).ID);
+            var state = order.States.UpdateID(0, response.State.ID);
             if (state == null)
             {
-                WriteLog("Order {0} State {1} not found", ((IDEntity)response.Order).ID, ((IDEntity)response.State).ID);
+                WriteLog("Order {0} State {1} not found", response.Order.ID, response.State.ID);
                 return;
             }
             state.Timestamp = response.Order.Timestamp;
@@ -2878,7 +2878,7 @@ namespace TORLAFEN.API
                 var contract = Contracts[contractKey];
                 if (contract == null)
                 {
-                    WriteLog(string.Format("Cannot find contract {0} for order {1}", contractKey, ((IDEntity)response.Order).ID));
+                    WriteLog(string.Format("Cannot find contract {0} for order {1}", contractKey, response.Order.ID));
                     return;
                 }
                 order.Contract = contract;
@@ -2973,21 +2973,21 @@ namespace TORLAFEN.API
 
         private void ConfirmCommand(OrderRequest response)
         {
-            var order = Orders[((Data.OrderChild)response.Command).OrderID];
+            var order = Orders[response.Command.OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for Command {1} not found", ((Data.OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
+                WriteLog("Order {0} for Command {1} not found", response.Command.OrderID, response.Command.ID);
                 return;
             }
-            var command = order.Commands.UpdateID(response.ReplaceLocalID, ((IDEntity)response.Command).ID);
+            var command = order.Commands.UpdateID(response.ReplaceLocalID, response.Command.ID);
             if (command == null)
             {
-                WriteLog("Order {0} Command {1} not found", ((Data.OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
+                WriteLog("Order {0} Command {1} not found", response.Command.OrderID, response.Command.ID);
                 return;
             }
             command.Timestamp = response.Command.Timestamp;
             if (command.Version != null)
-                order.Versions.UpdateID(response.ReplaceLocalID, ((IDEntity)response.Command).ID);
+                order.Versions.UpdateID(response.ReplaceLocalID, response.Command.ID);
 
             _client.FireOnCommandUpdated(order, command);
         }
@@ -2998,13 +2998,13 @@ namespace TORLAFEN.API
         /// </summary>
         private void UpdateCommand(OrderRequest response)
         {
-            var order = Orders[((Data.OrderChild)response.Command).OrderID];
+            var order = Orders[response.Command.OrderID];
             if (order == null)
             {
-                WriteLog("Order {0} for Command {1} not found", ((Data.OrderChild)response.Command).OrderID, ((IDEntity)response.Command).ID);
+                WriteLog("Order {0} for Command {1} not found", response.Command.OrderID, response.Command.ID);
                 return;
             }
-            var command = order.Commands[((IDEntity)response.Command).ID];
+            var command = order.Commands[response.Command.ID];
             if (command != null)
             {
                 if (command.State == response.Command.State && command.Type != CommandType.New)
@@ -3012,7 +3012,7 @@ namespace TORLAFEN.API
                 command.Update(response.Command);
             }
             else
-                order.Commands.Add(command = new Command(response.Command, order.Versions[((IDEntity)response.Command).ID], order));
+                order.Commands.Add(command = new Command(response.Command, order.Versions[response.Command.ID], order));
             order.Versions.ReloadCurrent();
             if (response.OrderExtData != null)
             {

@@ -12,7 +12,7 @@ namespace TORLAFEN.API {
         /// commission currency means the account's base currency.
         /// </summary>
         internal Fill(Order order, Data.Fill datafill, Contract contract, Currency commissionCurrency)
-            : base(((IDEntity)datafill).ID, order) {
+            : base(datafill.ID, order) {
             Contract = contract ?? order.Contract;
             Quantity = datafill.Quantity;
             Price = datafill.Price;

@@ -85,7 +85,7 @@ namespace TORLAFEN.API
             _contract = contract;
             // Rounds the strike to the nearest multiple of the underlying's tick size, using
             // decimal to avoid binary rounding. A strike of 101.3 with tick 0.25 becomes 101.25.
-            Strike = (double) (double?) Math.Round((decimal) _contract.Strike / (decimal) _contract.ParentContract.TickSize) * _contract.ParentContract.TickSize;
+            Strike = (double) Math.Round((decimal) _contract.Strike / (decimal) _contract.ParentContract.TickSize) * _contract.ParentContract.TickSize;
         }
 
         #endregion
@@ -99,7 +99,7 @@ namespace TORLAFEN.API
             double timeToExpiration = TimeToExpiration;
             // Rounds the option mid price to the option's own tick before searching. The search
             // then stops within a tenth of a tick.
-            double cTargetPrice = (double) (decimal?) Math.Round((decimal) option.MidPrice / (decimal) _contract.TickSize) * _contract.TickSize;
+            double cTargetPrice = (double) Math.Round((decimal) option.MidPrice / (decimal) _contract.TickSize) * _contract.TickSize;
             double impliedVolatility = ImpliedVolitilitySearch(cTargetPrice, v => CalculatePrice(underlying.MidPrice, timeToExpiration, interestRate, costOfCarry, v), _contract.TickSize / 10);
             return impliedVolatility;
         }

@@ -233,7 +233,7 @@ namespace TORLAFEN.API
       {
         // The first fill fixes the contract type. A later fill from the other venue turns it into
         // Both, and it never reverts.
-        var contractType = (PositionContractType)(fill.SourceFill.Order.Contract.Pit ? PositionContractType.Pit : PositionContractType.Electronic);
+        var contractType = fill.SourceFill.Order.Contract.Pit ? PositionContractType.Pit : PositionContractType.Electronic;
         if (_contractType == PositionContractType.None)
           _contractType = contractType;
         else if (_contractType != contractType)

@@ -442,14 +442,14 @@ namespace TORLAFEN.API
         internal void SendModifyRequest(int orderID, Command command, Version version)
         {
             var request = new OrderRequest { Command = command.Serialize(), Version = version.Serialize(), OrderExtData = ExtData(command.Order, version) };
-            ((Data.OrderChild)request.Command).OrderID = ((Data.OrderChild)request.Version).OrderID = orderID;
+            request.Command.OrderID = request.Version.OrderID = orderID;
             _core.Write(new ClientRequest { Order = request });
         }
 
         internal void SendCancelRequest(int orderID, Command command)
         {
             var request = new OrderRequest { Command = command.Serialize() };
-            ((Data.OrderChild)request.Command).OrderID = orderID;
+            request.Command.OrderID = orderID;
             _core.Write(new ClientRequest { Order = request });
         }
 

@@ -36,7 +36,7 @@ namespace TORLAFEN.API {
         /// A version received from the server. The command, when known, is linked both ways.
         /// </summary>
         internal Version(Order order, OrderVersion version, Command command)
-            : this(((IDEntity)version).ID, order) {
+            : this(version.ID, order) {
             Update(version);
             Command = command;
             if (command != null)
@@ -131,8 +131,8 @@ namespace TORLAFEN.API {
                 Start = Start,
                 End = End
             };
-            ((IDEntity)version).ID = ID;
-            ((Data.OrderChild)version).OrderID = Order != null ? Order.ID : 0;
+            version.ID = ID;
+            version.OrderID = Order != null ? Order.ID : 0;
             return version;
         }
 

@@ -96,7 +96,7 @@ namespace TORLAFEN.API.FuturesPairer
                     {
                         var current = fill.Quantity;
                         var newQty = (int)fill.Transaction.UnpairedQtySigned;
-                        var newTr = (int)(newQty - current);
+                        var newTr = newQty - current;
                         fill.AdjustQty(newQty);
                         openPosition.AdjustQty(fill.Transaction.IsBuy, newTr, (double)fill.Transaction.Price, fill.SourceFill);
                         isChanged = true;
