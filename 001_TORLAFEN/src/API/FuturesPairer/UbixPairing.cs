@@ -108,7 +108,7 @@ namespace TORLAFEN.API.FuturesPairer
                     if (patch.NewTransactions.Count == 0) Changed.Add(openPosition);
                     if (openPosition.Net.Volume == 0)
                     {
-                        // Changed is cleared here and on line 400, so AddFills returns null
+                        // Changed is cleared here and at the end of ApplyDataPatch, so AddFills returns null
                         // whenever the open position closes or pairs or transactions are removed.
                         Changed = null;
                         Container.OpenPositions.Remove(openPosition.Contract);
