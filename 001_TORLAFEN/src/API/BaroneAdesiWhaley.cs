@@ -147,7 +147,7 @@ namespace TORLAFEN.API
             {
                 // Newton iteration on the critical price, capped at 100 steps. It stops early if
                 // the seed or an iterate drops to zero or below.
-                while (Math.Abs(j) > Accuracy && z++ < 100 && q > 0)
+                while (Math.Abs(j) > Accuracy && z++ < MaxIterations && q > 0)
                 {
                     // get value of European option with b = b and t = t
                     double european = _european.CalculatePrice(q, t, r, b,

@@ -123,8 +123,7 @@ namespace TORLAFEN.API
 				n1 += " SP";
 				n2 += " SP";
 			}
-			Contract rate = _core.Contracts[n1] ?? _core.Contracts[n2];
-			return rate;
+			return _core.Contracts[n1] ?? _core.Contracts[n2];
 		}
 
 		internal void SetPrice(TORLAFEN.Data.Quote price, float delta = 0)
@@ -381,7 +380,7 @@ namespace TORLAFEN.API
 		/// <summary>
 		/// Month codes F to Z for months 1 to 12; a month of 0 gives a space.
 		/// </summary>
-		public char MonthChar => Month > 0 ? "FGHJKMNQUVXZ"[Month - 1] : ' ';
+		public char MonthChar => Month > 0 ? Strings.ContractMonths[Month - 1] : ' ';
 
 		public int Year => ExpirationMonth / 100;
 

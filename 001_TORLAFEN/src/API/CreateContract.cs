@@ -129,7 +129,7 @@ namespace TORLAFEN.API
 		/// </summary>
 		private static String GetMonthYear(Int32 expirationMonth)
 		{
-			return String.Concat("FGHJKMNQUVXZ"[(expirationMonth % 100) - 1].ToString(), ((expirationMonth/100)%100).ToString());
+			return String.Concat(Strings.ContractMonths[(expirationMonth % 100) - 1].ToString(), ((expirationMonth/100)%100).ToString());
 		}
 
 		private static String GetMonthYear(BaseContract baseContract, Data.Contract contract, ContractSortKey sortKey)

@@ -100,8 +100,7 @@ namespace TORLAFEN.API
             // Rounds the option mid price to the option's own tick before searching. The search
             // then stops within a tenth of a tick.
             double cTargetPrice = (double) Math.Round((decimal) option.MidPrice / (decimal) _contract.TickSize) * _contract.TickSize;
-            double impliedVolatility = ImpliedVolitilitySearch(cTargetPrice, v => CalculatePrice(underlying.MidPrice, timeToExpiration, interestRate, costOfCarry, v), _contract.TickSize / 10);
-            return impliedVolatility;
+            return ImpliedVolitilitySearch(cTargetPrice, v => CalculatePrice(underlying.MidPrice, timeToExpiration, interestRate, costOfCarry, v), _contract.TickSize / 10);
         }
 
         /// <summary>
@@ -109,7 +108,7 @@ namespace TORLAFEN.API
         /// bracket doubles from 0.3 until the price exceeds the target, then up to MaxIterations
         /// halvings run. NaN means no bracket or no convergence.
         /// </summary>
-        protected static double ImpliedVolitilitySearch(double target, MyFunc<double, double> generate, double accuracy = 0.0001)
+        protected static double ImpliedVolitilitySearch(double target, MyFunc<double, double> generate, double accuracy = Accuracy)
         {
             double a = LowerBound;
             double b = 0.3;
