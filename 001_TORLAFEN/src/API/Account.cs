@@ -278,7 +278,7 @@ namespace TORLAFEN.API
         {
             get { return _riskProviderId; }
             // A provider id of 1 is stored as 0.
-            private set { _riskProviderId = value == 1 ? 0 : value; }
+            private set { _riskProviderId = value == (int)DataProvider.API ? 0 : value; }
         }
 
         public TORLAFEN.Data.MarginAccountType MarginAccountType { get; private set; }

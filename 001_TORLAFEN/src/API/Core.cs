@@ -855,7 +855,7 @@ namespace TORLAFEN.API
                 int contractID = dicEntry.Key;
                 // A provider ID of 0 is treated as provider 1, the same default account limits
                 // use.
-                foreach (var groupedByRiskIdList in dicEntry.Value.GroupBy(risk => risk.ProviderId == 0 ? 1 : risk.ProviderId))
+                foreach (var groupedByRiskIdList in dicEntry.Value.GroupBy(risk => risk.ProviderId == 0 ? (int)DataProvider.API : risk.ProviderId))
                 {
                     int providerID = groupedByRiskIdList.Left;
                     RiskLimitsType limitType = Protocol.RiskLimits.GetLimitType(groupedByRiskIdList.Right, false);
@@ -884,7 +884,7 @@ namespace TORLAFEN.API
                     continue;
                 // Only limits from the account's own risk provider count; provider 1 is used when
                 // none is set.
-                int riskProviderID = account.RiskProviderId > 0 ? account.RiskProviderId : 1;
+                int riskProviderID = account.RiskProviderId > 0 ? account.RiskProviderId : (int)DataProvider.API;
                 dicEntry.Value.RemoveAll(r => r.ProviderId != riskProviderID);
                 RiskLimitsType limitType = Protocol.RiskLimits.GetLimitType(dicEntry.Value, true);
                 if (account.RiskLimitsType == limitType)

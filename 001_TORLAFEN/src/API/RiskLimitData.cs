@@ -115,7 +115,7 @@ namespace TORLAFEN.API
         /// </summary>
         internal bool IsMarginRelated(Core core)
         {
-            return Key.ProviderID == 8 && Key.Type == Data.LimitType.PortfolioMargin &&
+            return Key.ProviderID == Account.PortfolioRiskProvider && Key.Type == Data.LimitType.PortfolioMargin &&
                    (!Key.ContractKind.HasValue || Key.ContractKind.Value == Data.ContractKind.Cash) &&
                    (!Key.ContractID.HasValue || (core.Contracts.GetContract(Key.ContractID.Value)?.BaseContract.ContractKind ?? Data.ContractKind.Cash) == Data.ContractKind.Cash) &&
                    (!Key.AccountID.HasValue || (core.Accounts[Key.AccountID.Value]?.Type ?? Data.AccountType.Taylor) == Data.AccountType.Taylor) &&
