@@ -362,11 +362,11 @@ namespace TORLAFEN.API
             // levels stored under them.
             var keys = new List<int>(_levels.Keys);
             keys.Sort();
-            var otherKeys = other == null ? null : new List<int>(other._levels.Keys);
-            otherKeys?.Sort();
+            var otherKeys = new List<int>(other._levels.Keys);
+            otherKeys.Sort();
             for (int i = 0; i < Count; i++)
             {
-                res = keys[i].CompareTo(otherKeys?[i]);
+                res = keys[i].CompareTo(otherKeys[i]);
                 if (res != 0) return res;
                 int k = keys[i];
                 // ReSharper disable ImpureMethodCallOnReadonlyValueField
