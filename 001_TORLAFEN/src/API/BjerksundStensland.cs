@@ -20,6 +20,15 @@ namespace TORLAFEN.API
         protected abstract double CalculateCall(double S, double X, double T, double r, double b, double v);
 
         /// <summary>
+        /// The generalized Black-Scholes call, the American value when early exercise never pays.
+        /// </summary>
+        protected static double EuropeanCall(double S, double X, double T, double r, double b, double v)
+        {
+            double d1 = (Math.Log(S / X) + (b + 0.5 * v * v) * T) / (v * Math.Sqrt(T));
+            return S * Math.Exp((b - r) * T) * CumulativeNormalDistribution(d1) - X * Math.Exp(-r * T) * CumulativeNormalDistribution(d1 - v * Math.Sqrt(T));
+        }
+
+        /// <summary>
         /// The phi function from the paper: a discounted power payoff gamma that knocks out at
         /// barrier i, with h as the level that sets the payoff region.
         /// </summary>

@@ -14,10 +14,10 @@ namespace TORLAFEN.API
 
         protected override double CalculateCall(double S, double X, double T, double r, double b, double v)
         {
-            // When b >= r an American call is never exercised early, and NaN is returned rather
-            // than a price.
+            // When b >= r an American call is never exercised early, so it is worth the European
+            // price.
             if (b >= r)
-                return Double.NaN;
+                return EuropeanCall(S, X, T, r, b, v);
             double s = v * v;
             // b1 is the beta exponent, which is greater than 1 when b < r.
             double b1 = 0.5 - b / s + Math.Sqrt(Math.Pow((b / s - 0.5), 2) + 2 * r / s);

@@ -11,9 +11,9 @@ namespace TORLAFEN.API
 
         protected override double CalculateCall(double S, double X, double T, double r, double b, double v)
         {
-            // As in the 1993 method, a call with no early-exercise benefit gives NaN.
+            // As in the 1993 method, a call with no early-exercise benefit gives the European price.
             if (b >= r)
-                return Double.NaN;
+                return EuropeanCall(S, X, T, r, b, v);
             double s = v * v;
             double b1 = 0.5 - b / s + Math.Sqrt(Math.Pow((b / s - 0.5), 2) + 2 * r / s);
             double b2 = (b1 / (b1 - 1)) * X;
