@@ -39,7 +39,8 @@ namespace TORLAFEN.API
             if (quote == null || quote.Cleared == GreekFields) return new TORLAFEN.Data.Quote { Cleared = GreekFields };
             quote.TheoreticalPrice = price;
             // Past the critical price the option is worth its intrinsic value. Delta is then ±1,
-            // and every other greek is zero.
+            // and every other greek is zero. With no critical price (trigger stays NaN, see
+            // Calculate) the option is never exercised early and keeps the European greeks.
             if((IsPut && underlying <= trigger) || (!IsPut && underlying >= trigger))
             {
                 quote.Delta = IsPut ? -1 : 1;
@@ -48,7 +49,7 @@ namespace TORLAFEN.API
                 quote.Theta = 0;
                 quote.Rho = 0;
             }
-            else
+            else if (!Double.IsNaN(trigger))
             {
                 // Early-exercise premium corrections are added to the European delta and gamma
                 // using the critical price.
@@ -118,10 +119,13 @@ namespace TORLAFEN.API
 
             // See equations (12) and (13)
             double p = 1 - Math.Exp(-r * t);
+            // p = 1 - e^(-rt) is zero when r or t is zero: early exercise never pays then, and the
+            // value is the European one.
+            if (p == 0)
+                return _european.CalculatePrice(f, t, r, b, v);
             if (IsPut)
             {
-                // g is the exponent q2 (call) or q1 (put) from the paper. p = 1 - e^(-rt) is zero
-                // when r or t is zero, which makes it divide by zero.
+                // g is the exponent q2 (call) or q1 (put) from the paper.
                 g = (-(c - 1) - Math.Sqrt((c - 1) * (c - 1) + (4 * a) / p)) / 2;
                 h = -(c - 1) - Math.Sqrt(((c - 1) * (c - 1) + 4 * a));
                 // Seed for the critical price: the perpetual trigger i, moved toward the strike
