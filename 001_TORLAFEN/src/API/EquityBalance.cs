@@ -37,14 +37,13 @@ namespace TORLAFEN.API
         {
             get
             {
-                // Profit and loss is refreshed first so OpenPnL and position market values are
-                // current before they are combined.
+                // Profit and loss is refreshed first so position market values are current before
+                // they are combined.
                 this.Account.RefreshPL();
 
-                // Open P&L is subtracted because the securities balance already holds it through
-                // position market values. Example: cash 1000, securities 500, open P&L 50 gives
-                // 1450.
-                return this.TotalMoneyMarketAndCash + this.TotalSecuritiesBalance - this.OpenPnL;
+                // The securities balance holds the open P&L through position market values.
+                // Example: cash 1000, securities 500, open P&L 50 gives 1500.
+                return this.TotalMoneyMarketAndCash + this.TotalSecuritiesBalance;
             }
         }
 
