@@ -37,8 +37,8 @@ namespace TORLAFEN.API
 
 				switch(f) {
 					case 'G':
-						// G returns this provider's own ToString, not any text from the order.
-						return ToString();
+						// G returns the order's own general text.
+						return o.ToString();
 					case 'S':
 						res = o.Contract != null ? Strings.FormatSide(o.Contract, o.Side) : o.Side.ToString();
 						break;
