@@ -245,6 +245,8 @@ namespace TORLAFEN.API
 
       subscription.ParentContract = null;
       subscription.Unsubscribe(subContract, false);
+      // Cleared so a resubscribe that parks does not leave the old month to be unsubscribed again.
+      subscription.SubContract = null;
     }
 
     /// <summary>
