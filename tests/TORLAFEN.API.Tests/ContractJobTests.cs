@@ -157,6 +157,8 @@ namespace TORLAFEN.API.Tests
 						return new[] { new ClientResponse { Price = new PriceResponse { ContractID = p.ContractID, ContinuousContractOffsets = new List<Data.Continuous.Offset> { new Data.Continuous.Offset { ID = 72, Delta = 2.5f } } } } };
 					if (p?.Subscribe == SubscribeType.start && p.ContractID == 71)
 						return new[] { new ClientResponse { Price = new PriceResponse { SubscriptionID = p.SubscriptionID, ContractID = 71, Quote = new Quote { ContractID = 71, FullQuote = true, LastPrice = 6000, BidPrice = 5999.75 } } } };
+					if (c?.SymbolLookup != null)
+						return new[] { ContractAnswer(new ContractResponse { SymbolLookup = new SymbolLookupResponse { Request = c.SymbolLookup, Contracts = new List<Data.Contract>() } }) };
 					return None;
 				};
 				var es = client.BaseContracts[7];
@@ -188,6 +190,18 @@ namespace TORLAFEN.API.Tests
 					session.Layer.Send(new ClientResponse { Price = new PriceResponse { DOM = new Data.DOM { ContractID = 71, Bids = new List<PriceLevel> { new PriceLevel { Price = 5999.75f, Size = 3 } } } } });
 				});
 				Assert.Equal(6002.25f, at.DOM.BidLevels[0]);
+
+				// A new front month the client doesn't know yet: the resubscribe that a rule change
+				// makes waits for it, and unsubscribing then leaves the old month, which the user now
+				// holds on its own, subscribed.
+				session.Layer.Send(ContractAnswer(new ContractResponse { Info = new InfoResponse { Request = new TORLAFEN.Protocol.ContractMessage.InfoRequest { Type = InfoRequestType.ProductCalendar }, ProductCalendarInfo = new ProductCalendarInfo { BaseContractID = 7, ProductCalendar = new List<Data.ContractMonth>
+				{
+					new Data.ContractMonth { ID = 74, BaseSymbol = "ES", ExpirationMonth = 202701, ExpirationDate = DateTime.Today.AddDays(10) },
+					new Data.ContractMonth { ID = 71, BaseSymbol = "ES", ExpirationMonth = 202612, ExpirationDate = DateTime.Today.AddDays(30) },
+				} } } }));
+				session.Await(done => client.OnSymbolLookup += (c, list) => done(), () => client.SubmitContinuousContractRule(rule));
+				session.Ui.Invoke(() => { client.Subscribe(client.Contracts.GetContract(71)); client.Unsubscribe(at); });
+				Assert.Equal(1, client.Contracts.GetContract(71).PriceSubscriptionCounter);
 				Assert.Empty(session.Errors);
 			}
 		}

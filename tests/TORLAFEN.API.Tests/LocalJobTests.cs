@@ -72,8 +72,9 @@ namespace TORLAFEN.API.Tests
 		}
 
 		// The other models over the same contracts - Black76 (futures form, b = 0), the
-		// American approximations, which are worth at least the European value and exactly the
-		// intrinsic one deep in the money, Bachelier's round trip, and a NaN volatility that clears.
+		// American approximations, which are worth at least the European value, exactly the
+		// intrinsic one deep in the money and the European one at a zero rate, where early exercise
+		// never pays, Bachelier's round trip, and a NaN volatility that clears.
 		[Fact]
 		public void OtherOptionModels()
 		{
@@ -91,7 +92,9 @@ namespace TORLAFEN.API.Tests
 					{
 						Assert.InRange(american.CalculatePrice(100, t, 0.05, 0, 0.2), european - 1e-6, european + 0.5);
 						Assert.Equal(contract.Put ? 50 : 100, american.CalculatePrice(contract.Put ? 50 : 200, t, 0.05, 0, 0.2), 4);
+						Assert.Equal(new Black76(contract).CalculatePrice(100, t, 0, 0, 0.2), american.CalculatePrice(100, t, 0, 0, 0.2), 4);
 					}
+					Assert.Equal(new Black76(contract).CalculatePriceAndGreeks(100, 0, 0, 0.2).Delta.Value, new BaroneAdesiWhaley(contract).CalculatePriceAndGreeks(100, 0, 0, 0.2).Delta.Value, 4);
 					// Barone-Adesi and Whaley (1987) at f = 105, computed by hand with the critical price
 					// solved by bisection: call 10.5410 (trigger 140.117), put 5.7006 (trigger 71.369).
 					Assert.Equal(contract.Put ? 5.7006 : 10.5410, new BaroneAdesiWhaley(contract).CalculatePrice(105, t, 0.05, 0, 0.2), 3);
@@ -146,6 +149,7 @@ namespace TORLAFEN.API.Tests
 				Assert.Equal("BUY", draft.ToString("SU"));
 				Assert.Equal("1500", draft.ToString("Q"));
 				Assert.Throws<FormatException>(() => draft.ToString("X"));
+				Assert.Equal(draft.ToString(), draft.ToString(""));
 
 				Assert.Equal("\u20ac1,234.50", Strings.MoneyToString("EUR*", 1234.5));
 				Assert.Equal("1.25M", Strings.KiloNumberFormatter.Format(1250000));
